@@ -16,7 +16,7 @@ namespace ADODB
 		/// Dispatch ID 0 makes Value the default member, so COM clients that read a field without
 		/// naming a property get this value.
 		/// </summary>
-		object Value
+		dynamic Value
 		{
 			// Struct marshals as a VARIANT, so database nulls come back as DBNull rather than
 			// null.

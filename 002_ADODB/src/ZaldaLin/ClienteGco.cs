@@ -680,7 +680,7 @@ namespace ZaldaLin
             UltimoErro = "";
             ClienteNumSeq = vNumSeq;
 
-            Type Tipo = Type.GetTypeFromProgID("GCOAPI.Cliente");
+            Type Tipo = Principal.TipoProgID("GCOAPI.Cliente");
             ClienteApi = (Cliente_1503003)Activator.CreateInstance(Tipo);
             ClienteApi.Coneccao = Principal.mGcoConnection;
 

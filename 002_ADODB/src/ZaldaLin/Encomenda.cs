@@ -1039,6 +1039,21 @@ namespace ZaldaLin
         private bool mValidado;
 
         /// <summary>
+        /// Creates the GCO order through its ProgID, so Principal.mGcoConnection must already be
+        /// open.
+        /// </summary>
+        public Encomenda()
+        {
+            UltimoErro = "";
+
+            Type Tipo = Principal.TipoProgID("GCOAPI.Encomenda");
+            EncApi = (GcoAPIInterfaces.Encomenda_1403001)Activator.CreateInstance(Tipo);
+            EncApi.Coneccao = Principal.mGcoConnection;
+
+            iniPropriedades();
+        }
+
+        /// <summary>
         /// Resets header and line state and clears the validation flag; 2 in the byte flags means
         /// not defined, resolved later from defaults.
         /// </summary>

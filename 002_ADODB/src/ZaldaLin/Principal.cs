@@ -526,7 +526,7 @@ namespace ZaldaLin
 
             try
             {
-                Type typP1 = Type.GetTypeFromProgID("GCOAPI.Coneccao");
+                Type typP1 = TipoProgID("GCOAPI.Coneccao");
 
                 mGcoConnection = (GcoAPIInterfaces.Coneccao_1403001)Activator.CreateInstance(typP1);
                 mGcoConnection.Abre(ref strServer, ref strUsername, ref strPassword, ref strCEmp, ref shtAnoP);
@@ -544,6 +544,18 @@ namespace ZaldaLin
             }
 
             return mLoginAPI;
+        }
+
+        /// <summary>
+        /// The type behind a COM ProgID. Where there is no COM (.NET on Linux) GetTypeFromProgID
+        /// returns null: then the class named by the ProgID in the assembly named by its first part.
+        /// </summary>
+        public static Type TipoProgID(string vProgID)
+        {
+            Type tipo = Type.GetTypeFromProgID(vProgID);
+            if (tipo == null)
+                tipo = Type.GetType(vProgID + ", " + vProgID.Split('.')[0]);
+            return tipo;
         }
 
         /// <summary>

@@ -1,0 +1,8 @@
+namespace GcoAPIInterfaces
+{
+	public enum sgEspacoFiscal_0801001
+	{
+		sgContinente = 1,
+		sgMadeira = 2
+	}
+}
