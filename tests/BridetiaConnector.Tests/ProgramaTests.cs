@@ -5,6 +5,9 @@ using Xunit;
 
 namespace BridetiaConnector.Tests
 {
+    /// <summary>
+    /// J1: as verificações de arranque do programa compilado, pela ordem dos códigos de saída.
+    /// </summary>
     public class ProgramaTests
     {
         /// <summary>
@@ -15,9 +18,13 @@ namespace BridetiaConnector.Tests
         {
             string origem = Path.GetDirectoryName(Assembly.Load("BridetiaConnectorCmd").Location);
             string pasta = Ambiente.NovaPasta();
-            foreach (string f in Directory.GetFiles(origem))
-                if (f.EndsWith(".dll") || f.EndsWith(".json"))
-                    File.Copy(f, Path.Combine(pasta, Path.GetFileName(f)));
+            foreach (string f in Directory.GetFiles(origem, "*", SearchOption.AllDirectories))
+            {
+                string destino = Path.Combine(pasta, Path.GetRelativePath(origem, f));
+                Directory.CreateDirectory(Path.GetDirectoryName(destino));
+                if (Path.GetFileName(f) != "config.ini")
+                    File.Copy(f, destino);
+            }
             if (vConfigIni != null)
                 File.WriteAllText(Path.Combine(pasta, "config.ini"), vConfigIni);
             var psi = new ProcessStartInfo("dotnet") { WorkingDirectory = pasta, UseShellExecute = false };
@@ -34,6 +41,35 @@ namespace BridetiaConnector.Tests
         public void SemConfigIniTerminaComCodigo1()
         {
             Assert.Equal(1, CorrerPrograma(null));
+        }
+
+        [Fact]
+        public void DadosDeExemploTerminamNaLicencaComCodigo4()
+        {
+            using (var amb = new Ambiente())
+            {
+                Assert.Equal(4, CorrerPrograma(amb.ConfigIni, "1", "T", "ART"));
+            }
+        }
+
+        [Fact]
+        public void OutraVersaoDaBaseTerminaComCodigo2()
+        {
+            using (var amb = new Ambiente())
+            {
+                amb.Sql("UPDATE dbo.TabVersao SET Versao = '1.0.2'");
+                Assert.Equal(2, CorrerPrograma(amb.ConfigIni));
+            }
+        }
+
+        [Fact]
+        public void SemPerfilAtivoTerminaComCodigo3()
+        {
+            using (var amb = new Ambiente())
+            {
+                amb.Sql("UPDATE dbo.TabConfig SET Ativo = 0");
+                Assert.Equal(3, CorrerPrograma(amb.ConfigIni));
+            }
         }
     }
 }

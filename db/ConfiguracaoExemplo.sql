@@ -1,0 +1,25 @@
+-- Configuração de exemplo: um perfil GCO ativo que aponta para os stand-ins desta máquina
+-- (SQL Server em 127.0.0.1,51433, catálogo GCO; loja em http://127.0.0.1:58080/). Sem licença.
+INSERT INTO dbo.TabConfig (Perfil, TipoERP, TipoBD, BaseDados, Servidor, Utilizador, Chave, PastaBD, DominioWeb, ServicoWeb,
+    WsSerguro, WsTimeOut, AnalisaResp, EnviaAck, PastaDriverErp, TempoSincro, EmpresaAPI, AnoAPI, UserAPI, ChaveAPI, PastaLogAPI,
+    ClienteFinal, ClienteNumSeq, Ativo)
+VALUES ('LOJA', 'Gestexper_Gco', 'SQL', 'GCO', '127.0.0.1,51433', 'sa', '', '', 'http://127.0.0.1:58080/', 'chave-loja',
+    0, 30, 1, 0, '', 70000, 'GCO', '2026', 'sa', '', '', 0, 0, 1);
+
+INSERT INTO dbo.TabTipoBd (Codigo, FormatoData, DataIni, DataFim, Texto, FuncData, FuncDataTs)
+VALUES ('SQL', 'yyyy-MM-dd HH:mm:ss', '''', '''', '''', 'GETDATE()', '0');
+INSERT INTO dbo.TabTipoBd (Codigo, FormatoData, DataIni, DataFim, Texto, FuncData, FuncDataTs)
+VALUES ('Microsoft Access', 'yyyy-MM-dd HH:mm:ss', '''', '''', '''', 'Now()', '0');
+
+INSERT INTO dbo.TabClasses (Codigo, Grupo, ImpExp, Comando, FormatEnvio, FormatResposta, Metodo, OrdemExe)
+VALUES ('artigos', 'ART', 1, '', 'JSON', 'JSON', 'artigos', 1);
+INSERT INTO dbo.TabClasses (Codigo, Grupo, ImpExp, Comando, FormatEnvio, FormatResposta, Metodo, OrdemExe)
+VALUES ('clientesNovos', 'LOJA', 2, 'GET', 'XML', 'XML', 'clientesNovos', 2);
+INSERT INTO dbo.TabClasses (Codigo, Grupo, ImpExp, Comando, FormatEnvio, FormatResposta, Metodo, OrdemExe)
+VALUES ('Encomenda', 'LOJA', 2, 'GET', 'XML', 'XML', 'encomendas', 3);
+INSERT INTO dbo.TabClassesERP (Codigo, Erp, Inativo) VALUES ('artigos', 'Gestexper_Gco', 0);
+INSERT INTO dbo.TabClassesERP (Codigo, Erp, Inativo) VALUES ('clientesNovos', 'Gestexper_Gco', 0);
+INSERT INTO dbo.TabClassesERP (Codigo, Erp, Inativo) VALUES ('Encomenda', 'Gestexper_Gco', 0);
+
+INSERT INTO dbo.TabWsParametros (Perfil, Erp, Classe, Codigo, Valor) VALUES ('LOJA', 'Gestexper_Gco', 'clientesNovos', 'id', '0');
+INSERT INTO dbo.TabWsParametros (Perfil, Erp, Classe, Codigo, Valor) VALUES ('LOJA', 'Gestexper_Gco', 'Encomenda', 'id', '0');
