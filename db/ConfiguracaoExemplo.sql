@@ -23,3 +23,15 @@ INSERT INTO dbo.TabClassesERP (Codigo, Erp, Inativo) VALUES ('Encomenda', 'Geste
 
 INSERT INTO dbo.TabWsParametros (Perfil, Erp, Classe, Codigo, Valor) VALUES ('LOJA', 'Gestexper_Gco', 'clientesNovos', 'id', '0');
 INSERT INTO dbo.TabWsParametros (Perfil, Erp, Classe, Codigo, Valor) VALUES ('LOJA', 'Gestexper_Gco', 'Encomenda', 'id', '0');
+
+-- Exportação de artigos (catálogo GCO): alterados desde a última sincronização, por código.
+INSERT INTO dbo.TabConsultas (Erp, Classe, NumCons, SqlFrom, SqlWhere, SqlGroup, SqlHaving, SqlOrder, UltSincro, PagNum, PagOrder,
+    PagContagem, UltSincroInt, DataTimeS, CampoTimeStamp, ApagaTab, Inativo)
+VALUES ('Gestexper_Gco', 'artigos', 1, 'FROM Artig', 'WHERE (DataAlt > <DTSINC>)', '', '', 'ORDER BY CArt', NULL, 0, 'codigo',
+    '', NULL, 0, '', 0, 0);
+INSERT INTO dbo.TabConsultaCampos (Erp, Classe, NumCons, Ordem, Coluna, Campo) VALUES ('Gestexper_Gco', 'artigos', 1, 1, 'codigo', 'CArt');
+INSERT INTO dbo.TabConsultaCampos (Erp, Classe, NumCons, Ordem, Coluna, Campo) VALUES ('Gestexper_Gco', 'artigos', 1, 2, 'descricao', 'Descr');
+INSERT INTO dbo.TabConsultaCampos (Erp, Classe, NumCons, Ordem, Coluna, Campo) VALUES ('Gestexper_Gco', 'artigos', 1, 3, 'preco', 'PVP1');
+INSERT INTO dbo.TabConsultaCampos (Erp, Classe, NumCons, Ordem, Coluna, Campo) VALUES ('Gestexper_Gco', 'artigos', 1, 4, 'iva', 'TaxaIva');
+INSERT INTO dbo.TabConsultaCampos (Erp, Classe, NumCons, Ordem, Coluna, Campo) VALUES ('Gestexper_Gco', 'artigos', 1, 5, 'inativo', 'Inact');
+INSERT INTO dbo.TabConsultaCampos (Erp, Classe, NumCons, Ordem, Coluna, Campo) VALUES ('Gestexper_Gco', 'artigos', 1, 6, 'alterado', 'DataAlt');

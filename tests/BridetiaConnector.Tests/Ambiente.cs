@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using LibBridetiaConnector;
 using SqlServerStub;
+using WebShopStub;
 using Xunit;
 
 // As definições (Config) são estáticas: os testes não correm em paralelo.
@@ -38,6 +39,7 @@ namespace BridetiaConnector.Tests
         public readonly string Pasta;
         public readonly string Dados;
         public readonly ServidorSql Servidor;
+        public readonly LojaWeb Loja;
 
         /// <summary>
         /// Catálogo BridetiaConnector com o esquema e a configuração de exemplo; config.ini ao lado
@@ -49,8 +51,12 @@ namespace BridetiaConnector.Tests
             Dados = Path.Combine(Pasta, "dados");
             Catalogo.CorrerScript(Dados, "BridetiaConnector", Path.Combine(Raiz, "db", "BridetiaConnector.sql"));
             Catalogo.CorrerScript(Dados, "BridetiaConnector", Path.Combine(Raiz, "db", "ConfiguracaoExemplo.sql"));
+            Catalogo.CorrerScript(Dados, "GCO", Path.Combine(Raiz, "stubs", "GCOAPI", "GCO.sql"));
             Servidor = new ServidorSql(Dados, 0);
             Servidor.Iniciar();
+            Loja = new LojaWeb(0, "chave-loja", Path.Combine(Raiz, "stubs", "WebShop", "loja.json"));
+            Loja.Iniciar();
+            Sql("UPDATE dbo.TabConfig SET Servidor = '127.0.0.1," + Servidor.Porta + "', DominioWeb = 'http://127.0.0.1:" + Loja.Porta + "/'");
             File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "config.ini"), ConfigIni);
             Assert.True(Config.inicializar());
         }
@@ -76,6 +82,7 @@ namespace BridetiaConnector.Tests
         public void Dispose()
         {
             Servidor.Parar();
+            Loja.Parar();
         }
     }
 }

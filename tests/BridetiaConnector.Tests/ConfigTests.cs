@@ -27,7 +27,7 @@ namespace BridetiaConnector.Tests
                 amb.Sql("UPDATE dbo.TabConfig SET TipoBD = 'Microsoft Access', PastaBD = ''");
                 Assert.True(Config.PerfilAtivo());
                 Assert.Equal(2, Config.TipoBD);
-                Assert.Equal("127.0.0.1,51433", Config.Servidor);
+                Assert.StartsWith("127.0.0.1,", Config.Servidor);
             }
         }
 
