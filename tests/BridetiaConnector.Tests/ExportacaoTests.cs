@@ -50,5 +50,82 @@ namespace BridetiaConnector.Tests
                 Assert.Equal("8.0000", (string)amb.Loja.Exportados("artigos").Single(a => (string)a["codigo"] == "ART002")["preco"]);
             }
         }
+
+        [Fact]
+        public void PaginasEnviamCadaArtigoUmaVezEApagaTabApagaPrimeiro()
+        {
+            using (var amb = new Ambiente())
+            {
+                Assert.True(Exportar("artigos"));
+                amb.Sql("DELETE FROM Artig WHERE CArt = 'ART003'", "GCO");
+                amb.Sql("UPDATE TabConsultas SET PagNum = 2, UltSincro = NULL, ApagaTab = 1");
+                Assert.True(Exportar("artigos"));
+
+                Assert.Equal(new[] { "ART001", "ART002", "CAM01", "PORTES" }, amb.Loja.Exportados("artigos").Select(a => (string)a["codigo"]).ToArray());
+                using (var ligacao = new SqlConnection("Data Source=127.0.0.1," + amb.Servidor.Porta + ";Initial Catalog=BridetiaConnector;User ID=sa"))
+                using (var cmd = new SqlCommand("SELECT NumPag, WsFicheiro FROM TabLog WHERE IDreg > 1 ORDER BY IDreg", ligacao))
+                {
+                    ligacao.Open();
+                    var r = cmd.ExecuteReader();
+                    string enviados = "";
+                    int paginas = 0;
+                    while (r.Read())
+                    {
+                        paginas++;
+                        Assert.Equal(paginas, r.GetInt32(0));
+                        enviados += File.ReadAllText(r.GetString(1));
+                    }
+                    Assert.Equal(2, paginas);
+                    foreach (string codigo in new[] { "ART001", "ART002", "CAM01", "PORTES" })
+                        Assert.Single(enviados.Split(new[] { codigo }, StringSplitOptions.None).Skip(1));
+                }
+            }
+        }
+
+        [Fact]
+        public void ClasseXmlComRegistoRecusadoFicaComStatus0()
+        {
+            using (var amb = new Ambiente())
+            {
+                amb.Sql("UPDATE TabClasses SET FormatEnvio = 'XML', FormatResposta = 'XML' WHERE Codigo = 'artigos'");
+                amb.Sql("INSERT INTO Artig (CArt, Descr, DataAlt) VALUES ('', 'Sem código', '2026-11-02 00:00:00.000')", "GCO");
+                Assert.True(Exportar("artigos"));
+
+                Assert.Equal(5, amb.Loja.Exportados("artigos").Count);
+                Assert.Equal("7.2500", (string)amb.Loja.Exportados("artigos")[1]["preco"]);
+                Assert.EndsWith(".xml", (string)amb.Sql("SELECT WsFicheiro FROM TabLog"));
+                Assert.Equal(0L, Convert.ToInt64(amb.Sql("SELECT Status FROM TabLog WHERE Verificado = 1")));
+            }
+        }
+
+        [Fact]
+        public void LojaEmBaixoDevolveFalsoERegistaOErro()
+        {
+            using (var amb = new Ambiente())
+            {
+                amb.Loja.Parar();
+                Assert.False(Exportar("artigos"));
+
+                string registos = string.Join("", Directory.GetFiles(amb.Pasta, "*.log", SearchOption.AllDirectories).Select(File.ReadAllText));
+                Assert.Contains("BridetiaConsulta.enviaPedidoWs", registos);
+                Assert.Contains("Result = false (Consulta.ExecConsulta)", registos);
+            }
+        }
+
+        [Fact]
+        public void ExportacaoDeBaseAccessPaginada()
+        {
+            using (var amb = new Ambiente())
+            {
+                SqlServerStub.Catalogo.CorrerScript(amb.Pasta, "loja", Path.Combine(Ambiente.Raiz, "stubs", "GCOAPI", "GCO.sql"));
+                amb.Sql("UPDATE TabConfig SET TipoBD = 'Microsoft Access', PastaBD = '" + Path.Combine(amb.Pasta, "loja.db") + "'");
+                amb.Sql("UPDATE TabConsultas SET PagNum = 2");
+                Assert.True(Exportar("artigos"));
+
+                Assert.Equal(new[] { "ART001", "ART002", "ART003", "CAM01", "PORTES" }, amb.Loja.Exportados("artigos").Select(a => (string)a["codigo"]).ToArray());
+                Assert.Equal("10.5", (string)amb.Loja.Exportados("artigos")[0]["preco"]);
+                Assert.Equal(3L, Convert.ToInt64(amb.Sql("SELECT COUNT(*) FROM TabLog WHERE Verificado = 1 AND Status = 1")));
+            }
+        }
     }
 }
