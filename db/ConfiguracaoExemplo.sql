@@ -35,3 +35,14 @@ INSERT INTO dbo.TabConsultaCampos (Erp, Classe, NumCons, Ordem, Coluna, Campo) V
 INSERT INTO dbo.TabConsultaCampos (Erp, Classe, NumCons, Ordem, Coluna, Campo) VALUES ('Gestexper_Gco', 'artigos', 1, 4, 'iva', 'TaxaIva');
 INSERT INTO dbo.TabConsultaCampos (Erp, Classe, NumCons, Ordem, Coluna, Campo) VALUES ('Gestexper_Gco', 'artigos', 1, 5, 'inativo', 'Inact');
 INSERT INTO dbo.TabConsultaCampos (Erp, Classe, NumCons, Ordem, Coluna, Campo) VALUES ('Gestexper_Gco', 'artigos', 1, 6, 'alterado', 'DataAlt');
+
+-- Valores por defeito do GCO (TabErpCampos), códigos que existem no catálogo GCO de exemplo.
+INSERT INTO dbo.TabErpCampos (Perfil, Erp, Codigo, ValorTxt) VALUES
+    ('LOJA', 'Gestexper_Gco', 'CAct', '01'), ('LOJA', 'Gestexper_Gco', 'CArea', 'NAC'), ('LOJA', 'Gestexper_Gco', 'CClas', 'WEB'),
+    ('LOJA', 'Gestexper_Gco', 'CConc', '1312'), ('LOJA', 'Gestexper_Gco', 'CPag', 'PP'), ('LOJA', 'Gestexper_Gco', 'CDelg', '1'),
+    ('LOJA', 'Gestexper_Gco', 'CGrpC', 'WEB'), ('LOJA', 'Gestexper_Gco', 'CIdi', 'PT'), ('LOJA', 'Gestexper_Gco', 'CMExp', 'CTT'),
+    ('LOJA', 'Gestexper_Gco', 'CMoe', 'EUR'), ('LOJA', 'Gestexper_Gco', 'CZona', '1'), ('LOJA', 'Gestexper_Gco', 'CPre', '1'),
+    ('LOJA', 'Gestexper_Gco', 'CVen', '01'), ('LOJA', 'Gestexper_Gco', 'TpLanc', 'ENC'), ('LOJA', 'Gestexper_Gco', 'Serie', 'W'),
+    ('LOJA', 'Gestexper_Gco', 'FConsFinal', '9999'), ('LOJA', 'Gestexper_Gco', 'ValIVA', 'S'), ('LOJA', 'Gestexper_Gco', 'EncCZona', '1'),
+    ('LOJA', 'Gestexper_Gco', 'Arm', '1'), ('LOJA', 'Gestexper_Gco', 'CodIseAT', 'M07'), ('LOJA', 'Gestexper_Gco', 'EncCativaStk', 'N'),
+    ('LOJA', 'Gestexper_Gco', 'Portes', 'PORTES'), ('LOJA', 'Gestexper_Gco', 'DefFichaCli', 'N');

@@ -15,11 +15,11 @@ CREATE TABLE dbo.Artig (
     DataAlt DATETIME NOT NULL
 );
 INSERT INTO dbo.Artig (CArt, Descr, PVP1, TaxaIva, TipVal, TemLot, TemLotEnc, TemLotTab, CGreV, CGreH, Inact, DataAlt) VALUES
-    ('ART001', 'Caneca de barro', 10.50, 23, 0, 1, 1, 1, 0, 0, 0, '2026-11-01 10:00:00.000'),
+    ('ART001', 'Caneca de barro', 10.50, 23, 0, 1, 0, 1, 0, 0, 0, '2026-11-01 10:00:00.000'),
     ('ART002', 'Prato raso', 7.25, 23, 0, 0, 0, 0, 0, 0, 0, '2026-11-01 10:05:00.000'),
     ('ART003', 'Taça de sobremesa', 4.90, 23, 0, 0, 0, 0, 0, 0, 1, '2026-11-01 10:10:00.000'),
-    ('CAM01', 'Camisola', 19.90, 23, 0, 1, 1, 1, 1, 2, 0, '2026-11-01 10:15:00.000'),
-    ('PORTES', 'Portes de envio', 0, 23, 3, 0, 0, 0, 0, 0, 0, '2026-11-01 10:20:00.000');
+    ('CAM01', 'Camisola', 19.90, 23, 0, 3, 1, 1, 11, 12, 0, '2026-11-01 10:15:00.000'),
+    ('PORTES', 'Portes de envio', 0, 23, 0, 0, 0, 0, 0, 0, 0, '2026-11-01 10:20:00.000');
 
 CREATE TABLE dbo.ArLot (
     CArt VARCHAR(20) NOT NULL,
@@ -31,3 +31,137 @@ CREATE TABLE dbo.ArLot (
     PRIMARY KEY (CArt, CLot)
 );
 INSERT INTO dbo.ArLot (CArt, CLot, Descr, Data, PosV, PosH) VALUES ('ART001', 'L2026', 'L2026', '2026-10-01', 0, 0);
+
+CREATE TABLE dbo.Activ (CAct VARCHAR(10) NOT NULL PRIMARY KEY, Descr VARCHAR(60) NULL);
+INSERT INTO dbo.Activ (CAct, Descr) VALUES ('01', 'Comércio');
+CREATE TABLE dbo.Areas (CArea VARCHAR(10) NOT NULL PRIMARY KEY, Descr VARCHAR(60) NULL);
+INSERT INTO dbo.Areas (CArea, Descr) VALUES ('NAC', 'Nacional');
+CREATE TABLE dbo.ClasC (CClas VARCHAR(10) NOT NULL PRIMARY KEY, Descr VARCHAR(60) NULL);
+INSERT INTO dbo.ClasC (CClas, Descr) VALUES ('WEB', 'Clientes da loja web');
+CREATE TABLE dbo.Conce (CConc SMALLINT NOT NULL PRIMARY KEY, Descr VARCHAR(60) NULL);
+INSERT INTO dbo.Conce (CConc, Descr) VALUES (1312, 'Porto');
+CREATE TABLE dbo.Distr (CDist SMALLINT NOT NULL PRIMARY KEY, Descr VARCHAR(60) NULL);
+INSERT INTO dbo.Distr (CDist, Descr) VALUES (13, 'Porto');
+CREATE TABLE dbo.ZPais (CPais SMALLINT NOT NULL PRIMARY KEY, Descr VARCHAR(60) NULL);
+INSERT INTO dbo.ZPais (CPais, Descr) VALUES (1, 'Portugal');
+CREATE TABLE dbo.CdPag (CPag VARCHAR(10) NOT NULL PRIMARY KEY, Descr VARCHAR(60) NULL);
+INSERT INTO dbo.CdPag (CPag, Descr) VALUES ('PP', 'Pronto pagamento');
+CREATE TABLE dbo.Deleg (CDlg SMALLINT NOT NULL PRIMARY KEY, Descr VARCHAR(60) NULL);
+INSERT INTO dbo.Deleg (CDlg, Descr) VALUES (1, 'Sede');
+CREATE TABLE dbo.GrpCl (CGrpC VARCHAR(10) NOT NULL PRIMARY KEY, Descr VARCHAR(60) NULL);
+INSERT INTO dbo.GrpCl (CGrpC, Descr) VALUES ('WEB', 'Loja web');
+CREATE TABLE dbo.Idiom (CIdi VARCHAR(10) NOT NULL PRIMARY KEY, Descr VARCHAR(60) NULL);
+INSERT INTO dbo.Idiom (CIdi, Descr) VALUES ('PT', 'Português');
+CREATE TABLE dbo.MeExp (CMExp VARCHAR(10) NOT NULL PRIMARY KEY, Descr VARCHAR(60) NULL);
+INSERT INTO dbo.MeExp (CMExp, Descr) VALUES ('CTT', 'Correio');
+CREATE TABLE dbo.Moeda (CMoe VARCHAR(10) NOT NULL PRIMARY KEY, Descr VARCHAR(60) NULL);
+INSERT INTO dbo.Moeda (CMoe, Descr) VALUES ('EUR', 'Euro');
+CREATE TABLE dbo.POCTr (TCon VARCHAR(1) NOT NULL, CPOC INT NOT NULL, Descr VARCHAR(60) NULL);
+INSERT INTO dbo.POCTr (TCon, CPOC, Descr) VALUES ('C', 211, 'Clientes c/c');
+CREATE TABLE dbo.Preca (CPre SMALLINT NOT NULL PRIMARY KEY, Descr VARCHAR(60) NULL);
+INSERT INTO dbo.Preca (CPre, Descr) VALUES (1, 'Preço de venda ao público');
+CREATE TABLE dbo.Vendr (CVen VARCHAR(10) NOT NULL PRIMARY KEY, Nome VARCHAR(60) NULL);
+INSERT INTO dbo.Vendr (CVen, Nome) VALUES ('01', 'Loja web');
+CREATE TABLE dbo.MotIs (CMIIva VARCHAR(10) NOT NULL PRIMARY KEY, Descr VARCHAR(100) NULL);
+INSERT INTO dbo.MotIs (CMIIva, Descr) VALUES ('M07', 'Isento artigo 9.º do CIVA');
+CREATE TABLE dbo.TLanc (CLan VARCHAR(10) NOT NULL PRIMARY KEY, Cls0 VARCHAR(10) NOT NULL, Descr VARCHAR(60) NULL, Inact BIT NOT NULL DEFAULT 0);
+INSERT INTO dbo.TLanc (CLan, Cls0, Descr, Inact) VALUES ('ENC', 'ENC', 'Encomenda de cliente', 0);
+CREATE TABLE dbo.Serie (CLan VARCHAR(10) NOT NULL, CSer VARCHAR(10) NOT NULL, Origem TINYINT NOT NULL DEFAULT 0, EActiva BIT NOT NULL DEFAULT 1);
+INSERT INTO dbo.Serie (CLan, CSer, Origem, EActiva) VALUES ('ENC', 'W', 0, 1);
+CREATE TABLE dbo.Proce (CProc VARCHAR(20) NOT NULL PRIMARY KEY, Descr VARCHAR(60) NULL);
+INSERT INTO dbo.Proce (CProc, Descr) VALUES ('WEB', 'Vendas web');
+CREATE TABLE dbo.Armaz (CArm INT NOT NULL PRIMARY KEY, Descr VARCHAR(60) NULL, EArm BIT NOT NULL DEFAULT 1);
+INSERT INTO dbo.Armaz (CArm, Descr, EArm) VALUES (1, 'Armazém central', 1);
+
+CREATE TABLE dbo.Clien (
+    CCli INT NOT NULL PRIMARY KEY,
+    Nome VARCHAR(100) NOT NULL,
+    Morada VARCHAR(100) NULL,
+    Local VARCHAR(60) NULL,
+    CPost VARCHAR(40) NULL,
+    CPais SMALLINT NULL,
+    CConc SMALLINT NULL,
+    CIdi VARCHAR(10) NULL,
+    Email VARCHAR(100) NULL,
+    Telef VARCHAR(20) NULL,
+    Fax VARCHAR(20) NULL,
+    NContrib VARCHAR(20) NULL,
+    CGrpC VARCHAR(10) NULL,
+    CAct VARCHAR(10) NULL,
+    CDlg SMALLINT NULL,
+    CArea VARCHAR(10) NOT NULL DEFAULT '',
+    CClas VARCHAR(10) NULL,
+    Inact BIT NOT NULL DEFAULT 0,
+    Obs VARCHAR(255) NULL,
+    CPre SMALLINT NULL,
+    CMoe VARCHAR(10) NULL,
+    CVen VARCHAR(10) NOT NULL DEFAULT '',
+    CPag VARCHAR(10) NOT NULL DEFAULT '',
+    CMExp VARCHAR(10) NOT NULL DEFAULT '',
+    SitCred INT NULL,
+    CPOC INT NULL,
+    MotIsIva VARCHAR(10) NULL,
+    IBAN VARCHAR(34) NULL
+);
+INSERT INTO dbo.Clien (CCli, Nome, Morada, Local, CPost, CPais, NContrib, Email, CArea, CVen, CPag, CMExp, Inact)
+VALUES (9999, 'Consumidor final', '-', '-', '0000-000', 1, '999999990', '', 'NAC', '01', 'PP', 'CTT', 0);
+CREATE TABLE dbo.CliMo (CCli INT NOT NULL, CMor VARCHAR(10) NOT NULL, Morada VARCHAR(100) NULL);
+
+CREATE TABLE dbo.EncCB (
+    CLan VARCHAR(10) NOT NULL,
+    CSer VARCHAR(10) NOT NULL,
+    NReg INT NOT NULL,
+    VRef VARCHAR(30) NULL,
+    CCli INT NULL,
+    Data DATETIME NULL,
+    CArea VARCHAR(10) NULL,
+    CPag VARCHAR(10) NULL,
+    CMExp VARCHAR(10) NULL,
+    CVen VARCHAR(10) NULL,
+    CMor VARCHAR(10) NULL,
+    CProc VARCHAR(20) NULL,
+    CVar1 VARCHAR(60) NULL,
+    CVar2 VARCHAR(60) NULL,
+    CVar3 VARCHAR(60) NULL,
+    EspFisc INT NULL,
+    LDPais SMALLINT NULL,
+    LDMorada VARCHAR(100) NULL,
+    LDLocal VARCHAR(60) NULL,
+    LDCPost VARCHAR(40) NULL,
+    LIPais SMALLINT NULL,
+    Obs VARCHAR(255) NULL,
+    Perc FLOAT NULL,
+    TemMorEsp BIT NULL,
+    ValIvaInc BIT NULL,
+    Fechado BIT NULL,
+    Total MONEY NULL,
+    PRIMARY KEY (CLan, CSer, NReg)
+);
+CREATE TABLE dbo.EncLn (
+    CLan VARCHAR(10) NOT NULL,
+    CSer VARCHAR(10) NOT NULL,
+    NReg INT NOT NULL,
+    NLin INT NOT NULL,
+    CArt VARCHAR(20) NULL,
+    CLot VARCHAR(20) NULL,
+    Descr VARCHAR(100) NULL,
+    Qtd FLOAT NULL,
+    PUnit MONEY NULL,
+    Valor MONEY NULL,
+    TaxaIva FLOAT NULL,
+    MotIsIva VARCHAR(10) NULL,
+    CArm INT NULL,
+    Desc1 FLOAT NULL,
+    StkCativo BIT NULL,
+    PRIMARY KEY (CLan, CSer, NReg, NLin)
+);
+CREATE TABLE dbo.EncMo (
+    CLan VARCHAR(10) NOT NULL,
+    CSer VARCHAR(10) NOT NULL,
+    NReg INT NOT NULL,
+    Nome VARCHAR(100) NULL,
+    Morada VARCHAR(100) NULL,
+    Local VARCHAR(60) NULL,
+    CPost VARCHAR(40) NULL,
+    NContrib VARCHAR(20) NULL
+);

@@ -6,7 +6,6 @@ namespace GcoAPIInterfaces
 	/// COM interface for one customer record, embedded with dispatch IDs that must match the
 	/// server's type library.
 	/// </summary>
-	[TypeIdentifier]
 	[Guid("0AA5DC94-573F-402F-88F9-A1283C5DDD1C")]
 	[ComImport]
 	public interface _Cliente_1503003

@@ -1,0 +1,55 @@
+using System;
+using System.IO;
+using System.Linq;
+using LibBridetiaConnector;
+using Xunit;
+
+namespace BridetiaConnector.Tests
+{
+    /// <summary>
+    /// J4 e J5: clientes e encomendas da loja para o ERP GCO (stand-ins da API GCO e do ADO).
+    /// </summary>
+    public class ImportacaoGcoTests
+    {
+        public static BridetiaConnectDriver Driver()
+        {
+            Assert.True(Config.inicializar());
+            Assert.True(Config.VersaoBD());
+            Assert.True(Config.PerfilAtivo());
+            var driver = new BridetiaConnectDriver(false, false, false, "Teste de importação");
+            driver.UrlParam = "";
+            return driver;
+        }
+
+        public static string Registos(Ambiente amb)
+        {
+            return string.Join("", Directory.GetFiles(amb.Pasta, "*.log", SearchOption.AllDirectories).Select(File.ReadAllText));
+        }
+
+        [Fact]
+        public void ImportaClientesEEncomendasParaOGco()
+        {
+            using (var amb = new Ambiente())
+            {
+                var driver = Driver();
+                Assert.True(driver.ExecImportacao("", "", "", "", ""));
+                Assert.Equal(2L, Convert.ToInt64(amb.Sql("SELECT COUNT(*) FROM TabLog WHERE ImpExp = 2 AND WsResposta = 200 AND Verificado = 0")));
+                Assert.Contains("<order_id>101</order_id>", File.ReadAllText((string)amb.Sql("SELECT WsFicheiro FROM TabLog WHERE Classe = 'Encomenda'")));
+                Assert.True(driver.IntFichDadosERP("2", "", ""));
+                Assert.True(driver.IntFichRespostas("3", "", "", false));
+                driver.FecharBdDriver();
+
+                string log = Registos(amb);
+                Assert.Equal(3L, Convert.ToInt64(amb.Sql("SELECT COUNT(*) FROM Clien WHERE CCli IN (1, 2, 3)", "GCO")));
+                Assert.Equal("123456789", amb.Sql("SELECT NContrib FROM Clien WHERE CCli = 1", "GCO"));
+                Assert.Equal(3L, Convert.ToInt64(amb.Sql("SELECT COUNT(*) FROM EncCB", "GCO")));
+                Assert.Equal("PORTES", amb.Sql("SELECT CArt FROM EncLn WHERE NReg = 1 AND NLin = 1", "GCO"));
+                Assert.Equal("ART001", amb.Sql("SELECT CArt FROM EncLn WHERE NReg = 1 AND NLin = 2", "GCO"));
+                Assert.NotNull(amb.Sql("SELECT CLot FROM ArLot WHERE CArt = 'CAM01'", "GCO"));
+                Assert.Equal("212121219", amb.Sql("SELECT NContrib FROM EncMo", "GCO"));
+                Assert.Equal("103", amb.Sql("SELECT Valor FROM TabWsParametros WHERE Classe = 'Encomenda'"));
+                Assert.Equal(0L, Convert.ToInt64(amb.Sql("SELECT COUNT(*) FROM TabLog WHERE ImpExp = 2 AND Verificado = 0")));
+            }
+        }
+    }
+}
