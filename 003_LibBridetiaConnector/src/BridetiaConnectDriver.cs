@@ -2687,7 +2687,7 @@ namespace LibBridetiaConnector
 
                             if (podeGuardar == 0)
                             {
-                                clsLog.Escrever(Principal.UltimoErro + " (validação) :: ZaldaLin.podeGuardar");
+                                clsLog.Escrever(clsGco.UltimoErro + " (validação) :: ZaldaLin.podeGuardar");
                                 Erro = true;
                                 if (!Principal.TerminarAPI()) return false;
                                 return false;
@@ -2695,7 +2695,7 @@ namespace LibBridetiaConnector
 
                             if (podeGuardar == 2)
                             {
-                                clsLog.Escrever(Principal.UltimoErro + " :: ZaldaLin.podeGuardar");
+                                clsLog.Escrever(clsGco.UltimoErro + " :: ZaldaLin.podeGuardar");
                                 resultado = true;
                             }
 

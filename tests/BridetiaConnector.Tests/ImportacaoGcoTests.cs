@@ -51,5 +51,41 @@ namespace BridetiaConnector.Tests
                 Assert.Equal(0L, Convert.ToInt64(amb.Sql("SELECT COUNT(*) FROM TabLog WHERE ImpExp = 2 AND Verificado = 0")));
             }
         }
+
+        [Fact]
+        public void RepeticaoESaltadaEClienteNaoNumericoERecusado()
+        {
+            using (var amb = new Ambiente())
+            {
+                amb.Sql("INSERT INTO TabClasses (Codigo, Grupo, ImpExp, Comando, FormatEnvio, FormatResposta, Metodo, OrdemExe) VALUES ('promocoes', 'LOJA', 2, 'GET', 'XML', 'XML', 'promocoes', 4)");
+                amb.Sql("INSERT INTO TabClassesERP (Codigo, Erp, Inativo) VALUES ('promocoes', 'Gestexper_Gco', 0)");
+                var driver = Driver();
+                Assert.True(driver.ExecImportacao("", "", "", "", ""));
+                Assert.Equal(404L, Convert.ToInt64(amb.Sql("SELECT WsResposta FROM TabLog WHERE Classe = 'promocoes'")));
+                Assert.True(driver.IntFichDadosERP("2", "", ""));
+                driver.FecharBdDriver();
+                Assert.Equal(1L, Convert.ToInt64(amb.Sql("SELECT Verificado FROM TabLog WHERE Classe = 'promocoes'")));
+
+                // Os parâmetros id voltam a 0: a loja devolve tudo outra vez e nada é repetido.
+                amb.Sql("UPDATE TabWsParametros SET Valor = '0'");
+                driver = Driver();
+                Assert.True(driver.ExecImportacao("", "clientesNovos", "", "", ""));
+                Assert.True(driver.IntFichDadosERP("2", "", ""));
+                driver.FecharBdDriver();
+                Assert.Equal(4L, Convert.ToInt64(amb.Sql("SELECT COUNT(*) FROM Clien", "GCO")));
+                Assert.Equal(3L, Convert.ToInt64(amb.Sql("SELECT COUNT(*) FROM EncCB", "GCO")));
+                Assert.Contains("Cliente 1 já existe no ERP", Registos(amb));
+
+                amb.Sql("DELETE FROM EncCB", "GCO");
+                driver = Driver();
+                Assert.True(driver.ExecImportacao("", "Encomenda", "", "", ""));
+                string ficheiro = (string)amb.Sql("SELECT WsFicheiro FROM TabLog WHERE Verificado = 0");
+                File.WriteAllText(ficheiro, File.ReadAllText(ficheiro).Replace("<customer_id>1</customer_id>", "<customer_id>A1</customer_id>"));
+                Assert.False(driver.IntFichDadosERP("2", "", ""));
+                driver.FecharBdDriver();
+                Assert.Contains("Código de cliente não é numérico A1", Registos(amb));
+                Assert.Equal(0L, Convert.ToInt64(amb.Sql("SELECT COUNT(*) FROM EncCB", "GCO")));
+            }
+        }
     }
 }
