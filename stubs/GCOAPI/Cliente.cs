@@ -66,9 +66,7 @@ namespace GCOAPI
 
         public void InserirNovo()
         {
-            foreach (var p in GetType().GetProperties())
-                if (p.CanWrite && p.Name != "Coneccao")
-                    p.SetValue(this, p.PropertyType == typeof(string) ? "" : Activator.CreateInstance(p.PropertyType));
+            GCOAPI.Coneccao.Limpar(this);
         }
 
         public void Gravar(ref bool pIgnoraPermissoes)

@@ -29,6 +29,17 @@ namespace GCOAPI
         }
 
         /// <summary>
+        /// Empties an API object for InserirNovo: its public settable properties become "" for text
+        /// and 0/false otherwise (Coneccao and CodigoArtigo are left alone).
+        /// </summary>
+        internal static void Limpar(object vObjeto)
+        {
+            foreach (var p in vObjeto.GetType().GetProperties())
+                if (p.GetSetMethod() != null && p.Name != "Coneccao" && p.Name != "CodigoArtigo")
+                    p.SetValue(vObjeto, p.PropertyType == typeof(string) ? "" : Activator.CreateInstance(p.PropertyType));
+        }
+
+        /// <summary>
         /// First column of the first row (null when none), with @p0, @p1, ... bound in order.
         /// </summary>
         internal object Valor(string vSql, params object[] vValores)

@@ -50,9 +50,7 @@ namespace GCOAPI
 
         public void InserirNovo()
         {
-            foreach (var p in GetType().GetProperties())
-                if (p.CanWrite && p.GetSetMethod() != null && p.Name != "Coneccao")
-                    p.SetValue(this, p.PropertyType == typeof(string) ? "" : Activator.CreateInstance(p.PropertyType));
+            GCOAPI.Coneccao.Limpar(this);
             DataDocumento = DateTime.Today;
             numero = 0;
             gravada = false;
@@ -182,9 +180,8 @@ namespace GCOAPI
 
         public void InserirNovo()
         {
-            foreach (var p in GetType().GetProperties())
-                if (p.GetSetMethod() != null)
-                    p.SetValue(this, p.PropertyType == typeof(string) ? "" : Activator.CreateInstance(p.PropertyType));
+            GCOAPI.Coneccao.Limpar(this);
+            artigo = "";
             TaxaIva = 0;
         }
 
