@@ -8,18 +8,11 @@ namespace ADODB
 		internal SqlConnection Ligacao;
 
 		/// <summary>
-		/// Opens the connection with an ADO-style connection string (Provider= is dropped).
+		/// Opens the connection (a SqlClient connection string: Data Source, Initial Catalog, ...).
 		/// </summary>
 		public void Open(string ConnectionString)
 		{
-			var partes = new SqlConnectionStringBuilder();
-			foreach (string parte in ConnectionString.Split(';'))
-			{
-				int i = parte.IndexOf('=');
-				if (i > 0 && !parte.Substring(0, i).Trim().Equals("Provider", System.StringComparison.OrdinalIgnoreCase))
-					partes[parte.Substring(0, i).Trim()] = parte.Substring(i + 1).Trim();
-			}
-			Ligacao = new SqlConnection(partes.ConnectionString);
+			Ligacao = new SqlConnection(ConnectionString);
 			Ligacao.Open();
 		}
 

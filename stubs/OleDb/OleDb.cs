@@ -4,7 +4,6 @@
 // "?" markers become numbered parameters. Results are read whole (client-side).
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using System.Globalization;
 using System.IO;
 using System.Text;
 using SqlServerStub;
@@ -17,13 +16,6 @@ namespace System.Data.OleDb
         internal Catalogo Jet;
 
         public string ConnectionString { get; set; }
-
-        public OleDbConnection() { }
-
-        public OleDbConnection(string vConnectionString)
-        {
-            ConnectionString = vConnectionString;
-        }
 
         public void Open()
         {
@@ -80,8 +72,6 @@ namespace System.Data.OleDb
         public CommandType CommandType { get; set; } = CommandType.Text;
         public OleDbParameterCollection Parameters { get; } = new OleDbParameterCollection();
 
-        public OleDbCommand() { }
-
         public OleDbCommand(string vCommandText, OleDbConnection vConnection)
         {
             CommandText = vCommandText;
@@ -94,23 +84,10 @@ namespace System.Data.OleDb
             return r.Read() && r.FieldCount > 0 ? r.GetValue(0) : null;
         }
 
-        public int ExecuteNonQuery()
-        {
-            int afetadas;
-            Correr(out afetadas);
-            return afetadas;
-        }
-
-        public OleDbDataReader ExecuteReader()
-        {
-            int afetadas;
-            return Correr(out afetadas);
-        }
-
         /// <summary>
         /// "?" markers (outside quoted text) become @p1, @p2, ... bound in order.
         /// </summary>
-        private OleDbDataReader Correr(out int vAfetadas)
+        public OleDbDataReader ExecuteReader()
         {
             var sql = new StringBuilder();
             var valores = new Dictionary<string, object>();
@@ -129,7 +106,8 @@ namespace System.Data.OleDb
             var leitor = new OleDbDataReader();
             if (Connection.Jet != null)
             {
-                List<Resultado> resultados = Connection.Jet.Executar(sql.ToString(), valores, out vAfetadas);
+                int afetadas;
+                List<Resultado> resultados = Connection.Jet.Executar(sql.ToString(), valores, out afetadas);
                 if (resultados.Count > 0) leitor.Carregar(resultados[0]);
                 return leitor;
             }
@@ -150,8 +128,6 @@ namespace System.Data.OleDb
                         r.GetValues(linha);
                         leitor.Linhas.Add(linha);
                     }
-                    r.Close();
-                    vAfetadas = r.RecordsAffected;
                 }
             }
             return leitor;
@@ -172,25 +148,16 @@ namespace System.Data.OleDb
         /// </summary>
         internal void Carregar(Resultado vResultado)
         {
-            var inv = CultureInfo.InvariantCulture;
             foreach (Coluna c in vResultado.Colunas)
             {
                 Nomes.Add(c.Nome);
-                Tipos.Add(c.Tipo == "INT" ? typeof(int) : c.Tipo == "BIGINT" ? typeof(long) : c.Tipo == "SMALLINT" ? typeof(short) :
-                    c.Tipo == "TINYINT" ? typeof(byte) : c.Tipo == "BIT" ? typeof(bool) : c.Tipo == "MONEY" ? typeof(decimal) :
-                    c.Tipo == "FLOAT" ? typeof(double) : c.Tipo == "DATETIME" ? typeof(DateTime) : typeof(string));
+                Tipos.Add(Catalogo.TipoNet(c.Tipo));
             }
             foreach (object[] linha in vResultado.Linhas)
             {
                 var valores = new object[linha.Length];
                 for (int i = 0; i < linha.Length; i++)
-                {
-                    object v = linha[i];
-                    if (v is DBNull) valores[i] = v;
-                    else if (Tipos[i] == typeof(DateTime)) valores[i] = v is DateTime ? v : DateTime.Parse(Convert.ToString(v, inv), inv);
-                    else if (Tipos[i] == typeof(bool)) valores[i] = v is string ? ((string)v == "1" || ((string)v).Equals("true", StringComparison.OrdinalIgnoreCase)) : Convert.ToDouble(v, inv) != 0;
-                    else valores[i] = Convert.ChangeType(v, Tipos[i], inv);
-                }
+                    valores[i] = Catalogo.Tipado(linha[i], vResultado.Colunas[i].Tipo);
                 Linhas.Add(valores);
             }
         }
@@ -207,7 +174,6 @@ namespace System.Data.OleDb
         public string GetName(int i) { return Nomes[i]; }
         public Type GetFieldType(int i) { return Tipos[i]; }
         public object GetValue(int i) { return Linhas[posicao][i]; }
-        public bool IsDBNull(int i) { return Linhas[posicao][i] is DBNull; }
         public DateTime GetDateTime(int i) { return (DateTime)Linhas[posicao][i]; }
         public bool GetBoolean(int i) { return (bool)Linhas[posicao][i]; }
         public void Close() { }

@@ -164,7 +164,6 @@ namespace SqlServerStub
                         var r = new Resultado();
                         var tipos = new string[leitor.FieldCount];
                         var grande = new bool[leitor.FieldCount];
-                        bool primeira = true;
                         while (leitor.Read())
                         {
                             var linha = new object[leitor.FieldCount];
@@ -175,13 +174,12 @@ namespace SqlServerStub
                                 if (tipos[i] == null || (tipos[i] == "BLOB" && !(linha[i] is DBNull)))
                                     tipos[i] = leitor.GetDataTypeName(i).ToUpperInvariant();
                             }
-                            primeira = false;
                             r.Linhas.Add(linha);
                         }
                         for (int i = 0; i < leitor.FieldCount; i++)
                         {
                             string tipo = tipos[i];
-                            if (primeira)
+                            if (r.Linhas.Count == 0)
                             {
                                 try { tipo = leitor.GetDataTypeName(i).ToUpperInvariant(); }
                                 catch (Exception) { tipo = "TEXT"; }
@@ -194,6 +192,40 @@ namespace SqlServerStub
                 }
             }
             return resultados;
+        }
+
+        /// <summary>
+        /// The .NET type of a result column's SQL Server type.
+        /// </summary>
+        public static Type TipoNet(string vTipo)
+        {
+            switch (vTipo)
+            {
+                case "INT": return typeof(int);
+                case "BIGINT": return typeof(long);
+                case "SMALLINT": return typeof(short);
+                case "TINYINT": return typeof(byte);
+                case "BIT": return typeof(bool);
+                case "MONEY": return typeof(decimal);
+                case "FLOAT": return typeof(double);
+                case "DATETIME": return typeof(DateTime);
+                default: return typeof(string);
+            }
+        }
+
+        /// <summary>
+        /// A stored value as the .NET value of its column's SQL Server type (null becomes DBNull):
+        /// BIT from 0/1 or "1"/"true", DATETIME from ISO text.
+        /// </summary>
+        public static object Tipado(object v, string vTipo)
+        {
+            CultureInfo inv = CultureInfo.InvariantCulture;
+            if (v == null || v is DBNull) return DBNull.Value;
+            if (vTipo == "BIT")
+                return v is string ? ((string)v == "1" || ((string)v).Equals("true", StringComparison.OrdinalIgnoreCase)) : Convert.ToDouble(v, inv) != 0;
+            if (vTipo == "DATETIME")
+                return v is DateTime ? v : DateTime.Parse(Convert.ToString(v, inv), inv);
+            return Convert.ChangeType(v, TipoNet(vTipo), inv);
         }
 
         private static string TipoSqlServer(string vDeclarado, bool vGrande)

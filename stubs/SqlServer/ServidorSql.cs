@@ -497,31 +497,33 @@ namespace SqlServerStub
 
         private static void EscreverCelula(BinaryWriter w, string tipo, object v)
         {
-            CultureInfo inv = CultureInfo.InvariantCulture;
-            if (v == null && tipo != "NVARCHAR") { w.Write((byte)0); return; }
+            object t = Catalogo.Tipado(v, tipo);
+            if (t is DBNull)
+            {
+                if (tipo == "NVARCHAR") EscreverPlp(w, null);
+                else w.Write((byte)0);
+                return;
+            }
             switch (tipo)
             {
-                case "INT": w.Write((byte)4); w.Write(Convert.ToInt32(v, inv)); break;
-                case "BIGINT": w.Write((byte)8); w.Write(Convert.ToInt64(v, inv)); break;
-                case "SMALLINT": w.Write((byte)2); w.Write(Convert.ToInt16(v, inv)); break;
-                case "TINYINT": w.Write((byte)1); w.Write(Convert.ToByte(v, inv)); break;
-                case "BIT":
-                    w.Write((byte)1);
-                    w.Write((byte)(v is string ? (((string)v == "1" || ((string)v).Equals("true", StringComparison.OrdinalIgnoreCase)) ? 1 : 0) : (Convert.ToDouble(v, inv) != 0 ? 1 : 0)));
-                    break;
-                case "FLOAT": w.Write((byte)8); w.Write(Convert.ToDouble(v, inv)); break;
+                case "INT": w.Write((byte)4); w.Write((int)t); break;
+                case "BIGINT": w.Write((byte)8); w.Write((long)t); break;
+                case "SMALLINT": w.Write((byte)2); w.Write((short)t); break;
+                case "TINYINT": w.Write((byte)1); w.Write((byte)t); break;
+                case "BIT": w.Write((byte)1); w.Write((byte)((bool)t ? 1 : 0)); break;
+                case "FLOAT": w.Write((byte)8); w.Write((double)t); break;
                 case "MONEY":
-                    long m = (long)Math.Round(Convert.ToDecimal(v, inv) * 10000m);
+                    long m = (long)Math.Round((decimal)t * 10000m);
                     w.Write((byte)8); w.Write((int)(m >> 32)); w.Write((uint)m);
                     break;
                 case "DATETIME":
-                    DateTime d = v is DateTime ? (DateTime)v : DateTime.Parse(Convert.ToString(v, inv), inv);
+                    DateTime d = (DateTime)t;
                     w.Write((byte)8);
                     w.Write((d.Date - Base1900).Days);
                     w.Write((uint)Math.Round((d - d.Date).TotalMilliseconds * 3 / 10));
                     break;
                 case "NVARCHAR":
-                    EscreverPlp(w, v == null ? null : Unicode(Convert.ToString(v, inv)));
+                    EscreverPlp(w, Unicode((string)t));
                     break;
                 default:
                     w.Write((byte)0);
