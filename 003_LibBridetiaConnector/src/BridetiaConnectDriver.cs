@@ -2926,6 +2926,7 @@ namespace LibBridetiaConnector
                                 if (clsApc.totaltransDec > 0 && criaAWr)
                                 {
                                     clsGco.LnCodigoArtigo = Principal.DefArtigoPortes;
+                                    clsGco.LnQuantidade = 1;
                                     clsGco.LnPrecoUnitario = clsApc.totaltransDec;
 
                                     resultTmp = clsGco.podeGuardarLn();

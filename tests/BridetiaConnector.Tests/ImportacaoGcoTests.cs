@@ -45,6 +45,9 @@ namespace BridetiaConnector.Tests
                 Assert.Equal(3L, Convert.ToInt64(amb.Sql("SELECT COUNT(*) FROM EncCB", "GCO")));
                 Assert.Equal("PORTES", amb.Sql("SELECT CArt FROM EncLn WHERE NReg = 1 AND NLin = 1", "GCO"));
                 Assert.Equal("ART001", amb.Sql("SELECT CArt FROM EncLn WHERE NReg = 1 AND NLin = 2", "GCO"));
+                const string portes103 = " FROM EncLn l JOIN EncCB c ON c.CLan = l.CLan AND c.CSer = l.CSer AND c.NReg = l.NReg WHERE c.VRef = '103' AND l.CArt = 'PORTES'";
+                Assert.Equal(1.0, Convert.ToDouble(amb.Sql("SELECT l.Qtd" + portes103, "GCO")));
+                Assert.Equal(5.0, Convert.ToDouble(amb.Sql("SELECT l.Valor" + portes103, "GCO")));
                 Assert.NotNull(amb.Sql("SELECT CLot FROM ArLot WHERE CArt = 'CAM01'", "GCO"));
                 Assert.Equal("212121219", amb.Sql("SELECT NContrib FROM EncMo", "GCO"));
                 Assert.Equal("103", amb.Sql("SELECT Valor FROM TabWsParametros WHERE Classe = 'Encomenda'"));
