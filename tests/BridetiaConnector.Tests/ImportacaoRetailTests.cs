@@ -20,11 +20,7 @@ namespace BridetiaConnector.Tests
         /// </summary>
         private static string PerfilRetail(Ambiente amb, params string[] vClasses)
         {
-            string script = Path.Combine(amb.Pasta, "retail.sql");
-            File.WriteAllText(script, "CREATE TABLE Customer (CustomerID VARCHAR(20) NOT NULL PRIMARY KEY, FederalTaxID VARCHAR(20) NULL, " +
-                "EmailAddress VARCHAR(100) NULL, SalesmanID VARCHAR(10) NULL, PaymentID VARCHAR(10) NULL, CarrierID VARCHAR(10) NULL);\n" +
-                "INSERT INTO Customer (CustomerID, FederalTaxID, EmailAddress, SalesmanID, PaymentID, CarrierID) VALUES ('C900', '501234560', 'geral@costa.pt', 'V9', 'P9', 'T9');\n");
-            SqlServerStub.Catalogo.CorrerScript(amb.Dados, "RETAIL", script);
+            SqlServerStub.Catalogo.CorrerScript(amb.Dados, "RETAIL", Path.Combine(Ambiente.Raiz, "stubs", "Retail", "Retail.sql"));
             string pastaErp = Path.Combine(amb.Pasta, "erp");
             Directory.CreateDirectory(pastaErp);
             amb.Sql("UPDATE TabConfig SET TipoERP = 'Retail', BaseDados = 'RETAIL', PastaDriverErp = '" + pastaErp + "'");
