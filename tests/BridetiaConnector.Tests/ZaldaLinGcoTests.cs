@@ -1,3 +1,4 @@
+using System;
 using System.Data.SqlClient;
 using LibBridetiaConnector;
 using Xunit;
@@ -69,6 +70,31 @@ namespace BridetiaConnector.Tests
                 enc.CabCodigoCliente = "9999";
                 Assert.Equal(2, enc.podeGuardar());
                 Assert.Contains("ENC W/5 já existe", enc.UltimoErro);
+                Principal.TerminarAPI();
+            }
+        }
+
+        [Fact]
+        public void EncomendaSemCodigoAchaOClientePeloNifGuardaOsAcoresERecusaALinhaNaoGravada()
+        {
+            using (var amb = new Ambiente())
+            {
+                ValoresPorDefeito(amb);
+                Assert.True(Principal.LoginAPI("127.0.0.1," + amb.Servidor.Porta, "sa", "", "GCO", 2026));
+                var enc = new Encomenda();
+                enc.CabReferenciaCliente = "600";
+                enc.CabClienteNif = "999999990";
+                enc.CabEspacoFiscal = 'A';
+                Assert.Equal(1, enc.podeGuardar());
+                Assert.Equal("9999", enc.CabCodigoCliente);
+                Assert.Equal(1, enc.GuardarCab());
+                Assert.Equal((long)GcoAPIInterfaces.sgEspacoFiscal_0801001.sgAcores, Convert.ToInt64(amb.Sql("SELECT EspFisc FROM EncCB WHERE VRef = '600'", "GCO")));
+
+                enc.LnCodigoArtigo = "ART001";
+                enc.LnQuantidade = 1;
+                Assert.Equal(1, enc.podeGuardarLn());
+                amb.Sql("DROP TABLE EncLn", "GCO");
+                Assert.Equal(0, enc.GuardarLnh());
                 Principal.TerminarAPI();
             }
         }

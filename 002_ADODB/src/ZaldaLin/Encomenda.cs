@@ -1204,8 +1204,8 @@ namespace ZaldaLin
                 int codigoClienteInt;
                 // The code must parse as an integer because GuardarCab writes it with
                 // Convert.ToInt32; a non-numeric code is refused here, before any lookup by NIF or
-                // mail.
-                if (!int.TryParse(mCodigoCliente, out codigoClienteInt))
+                // mail. An empty code goes on to those lookups and the final-consumer fallback.
+                if (!string.IsNullOrEmpty(mCodigoCliente) && !int.TryParse(mCodigoCliente, out codigoClienteInt))
                 {
                     UltimoErro = "Código de cliente não é numérico " + mCodigoCliente;
                     return 0;
@@ -1406,8 +1406,7 @@ namespace ZaldaLin
                 if (mDataDocumento != DateTime.MinValue) EncApi.DataDocumento = mDataDocumento;
                 if (mDataCarga != DateTime.MinValue) EncApi.DataCarga = mDataCarga;
                 if (mDataDesCarga != DateTime.MinValue) EncApi.DataDesCarga = mDataDesCarga;
-                // Only 'C', 'A' and 'M' can reach here, since the setter rejects any other value;
-                // 'A' is written as continent.
+                // Only 'C', 'A' and 'M' can reach here, since the setter rejects any other value.
                 switch (mEspacoFiscal)
                 {
                     case 'C':
@@ -1417,7 +1416,7 @@ namespace ZaldaLin
                         EncApi.EspacoFiscal = GcoAPIInterfaces.sgEspacoFiscal_0801001.sgMadeira;
                         break;
                     case 'A':
-                        EncApi.EspacoFiscal = GcoAPIInterfaces.sgEspacoFiscal_0801001.sgContinente;
+                        EncApi.EspacoFiscal = GcoAPIInterfaces.sgEspacoFiscal_0801001.sgAcores;
                         break;
 
                     default:
@@ -1619,7 +1618,7 @@ namespace ZaldaLin
 
         /// <summary>
         /// Adds one line to the header held in EncApi; returns 2 if the header was not validated,
-        /// otherwise 1.
+        /// 1 when the line was written and 0 with UltimoErro set when the write failed.
         /// </summary>
         public byte GuardarLnh()
         {
@@ -1725,14 +1724,12 @@ namespace ZaldaLin
                     if (mLnValor > 0) EncLnhApi.Valor = mLnValor;
                 }
                 EncLnhApi.Gravar();
+                rv = 1;
             }
             catch (Exception e)
             {
                 UltimoErro = e.Message + "-" + e.Source + " : " + e.HResult + " :: ZaldaLin.Encomenda.GuardarLnh";
             }
-            // rv is set after the catch, so the method returns 1 even when the write threw;
-            // callers must check UltimoErro.
-            rv = 1;
             return rv;
 
         }

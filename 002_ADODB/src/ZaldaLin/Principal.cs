@@ -661,6 +661,7 @@ namespace ZaldaLin
                 // An empty recordset or a DBNull value throws here, and the catch turns that into
                 // the default.
                 mSqlReadValue = rs1.Fields[0].Value.ToString();
+                rs1.Close();
             }
             catch (Exception)
             {
@@ -689,6 +690,7 @@ namespace ZaldaLin
                 // The dynamic field value is converted to int at runtime. A value of another type
                 // throws and falls back to the default.
                 mSqlReadValue = rs1.Fields[0].Value;
+                rs1.Close();
             }
             catch (Exception)
             {
@@ -712,6 +714,7 @@ namespace ZaldaLin
                 rs1.Open(SqlQuery, mGcoConnection.ConeccaoADOGco, CursorTypeEnum.adOpenStatic, LockTypeEnum.adLockReadOnly, -1);
 
                 mSqlReadValue = rs1.Fields[0].Value;
+                rs1.Close();
             }
             catch (Exception)
             {
@@ -735,6 +738,7 @@ namespace ZaldaLin
                 rs1.Open(SqlQuery, mGcoConnection.ConeccaoADOGco, CursorTypeEnum.adOpenStatic, LockTypeEnum.adLockReadOnly, -1);
 
                 mSqlReadValue = rs1.Fields[0].Value;
+                rs1.Close();
             }
             catch (Exception)
             {
