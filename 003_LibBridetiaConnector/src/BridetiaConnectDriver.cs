@@ -90,6 +90,7 @@ namespace LibBridetiaConnector
         public BridetiaConnectDriver(bool vDepurar, bool vManual, bool vMostraPedResp, string vDescrProc)
         {
             Depurar = vDepurar;
+            DataHoraSinc = DateTime.Now;
             Manual = vManual;
             MostraPedResp = vMostraPedResp;
             DescrProcesso = vDescrProc;
@@ -1044,6 +1045,7 @@ namespace LibBridetiaConnector
             FormatEnvio = vFormatE;
             FormatResposta = vFormatR;
             Metodo = vMetPerso;
+            SqlDataReader readerConsultas = null;
 
             try
             {
@@ -1051,7 +1053,7 @@ namespace LibBridetiaConnector
                 myCommand.Parameters.AddWithValue("@Erp", ValorParam(Config.ErpTipo));
                 myCommand.Parameters.AddWithValue("@Classe", ValorParam(vClasse));
                 myCommand.Parameters.AddWithValue("@Grupo", ValorParam(vOpcao));
-                SqlDataReader readerConsultas = myCommand.ExecuteReader();
+                readerConsultas = myCommand.ExecuteReader();
 
                 if (readerConsultas.HasRows)
                 {
@@ -1064,6 +1066,7 @@ namespace LibBridetiaConnector
                     {
                         clsLog.Escrever("Result = false (Consulta.ligarBd) :: BridetiaConnectDriver.ExecExportacao");
                         Erro = true;
+                        readerConsultas.Close();
                         return false;
                     }
 
@@ -1187,6 +1190,7 @@ namespace LibBridetiaConnector
                                 // remaining classes are not processed.
                                 returnAux = RegistaBdLog(1, Metodo, paginaNum, numCons);
                                 returnAux = FecharBd();
+                                readerConsultas.Close();
                                 return false;
                             }
 
@@ -1205,6 +1209,7 @@ namespace LibBridetiaConnector
                     {
                         clsLog.Escrever("Result = false (Consulta.FecharBd) :: BridetiaConnectDriver.ExecExportacao");
                         Erro = true;
+                        readerConsultas.Close();
                         return false;
                     }
                 }
@@ -1218,6 +1223,8 @@ namespace LibBridetiaConnector
             {
                 clsLog.Escrever(e.Message + "-" + e.Source + " : " + e.HResult + " :: BridetiaConnectDriver.ExecExportacao");
                 Erro = true;
+                if (readerConsultas != null) readerConsultas.Close();
+                FecharBd();
             }
 
             return returnAux;
@@ -1343,6 +1350,8 @@ namespace LibBridetiaConnector
                             // The first failed request closes the connection and ends the import;
                             // later classes are not requested.
                             result = FecharBd();
+                            readerConsultas.Close();
+                            myCommand.Dispose();
                             return false;
                         }
 
@@ -1355,6 +1364,7 @@ namespace LibBridetiaConnector
                     {
                         clsLog.Escrever("Result = false (Consulta.FecharBd) :: BridetiaConnectDriver.ExecImportacao");
                         Erro = true;
+                        readerConsultas.Close();
                         return false;
                     }
                 }
@@ -2733,6 +2743,7 @@ namespace LibBridetiaConnector
             {
                 clsLog.Escrever(e.Message + "-" + e.Source + " : " + e.HResult + " :: BridetiaConnectDriver.ReadXmlClie");
                 Erro = true;
+                Principal.TerminarAPI();
                 return false;
             }
 
@@ -2823,6 +2834,7 @@ namespace LibBridetiaConnector
                         if (root2.Name.ToString().Equals("currency_code"))
                         {
                             linhaPorc = false;
+                            criaAWr = false;
 
                             decimal vTest = 0;
                             bool vConv;
@@ -3090,6 +3102,7 @@ namespace LibBridetiaConnector
             {
                 clsLog.Escrever(e.Message + "-" + e.Source + " : " + e.HResult + " :: BridetiaConnectDriver.ReadXmlEnc");
                 Erro = true;
+                Principal.TerminarAPI();
                 return false;
             }
 

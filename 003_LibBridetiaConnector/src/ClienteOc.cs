@@ -13,10 +13,6 @@ namespace LibBridetiaConnector
         private string tmp_lastname;
         private string _nome;
         private string _morada;
-        /// <summary>
-        /// morada2 is not reset in inicializar, so it keeps the value from the previous customer
-        /// until address_2 arrives again.
-        /// </summary>
         private string _morada2;
         private string _localidade;
         private string _codpostal;
@@ -48,6 +44,7 @@ namespace LibBridetiaConnector
             _cliente = "";
             _nome = "";
             _morada = "";
+            _morada2 = "";
             _localidade = "";
             _codpostal = "";
             _nif = "";
@@ -69,13 +66,13 @@ namespace LibBridetiaConnector
             string[] vParte;
             vParte = vValor.Split('"');
 
-            // Text starting with "a:" takes the first quoted piece, otherwise the second, e.g.
-            // x"k"y"123" gives 123; too few quotes gives "".
+            // Both forms take the second quoted piece, e.g. x"k"y"123" gives 123; in the "a:" form
+            // the first is the field label. Too few quotes gives "".
             if (vValor.StartsWith("a:", StringComparison.Ordinal)) {
 
-                if (vParte.Length > 1)
+                if (vParte.Length > 3)
                 {
-                    vTmp = vParte[1];
+                    vTmp = vParte[3];
                 }
             }
             else {

@@ -746,10 +746,9 @@ namespace LibBridetiaConnector
             cortam.Atribuido = 3;
         }
         /// <summary>
-        /// Pulls one quoted value out of a serialized custom field. Text starting with "a:"
-        /// (ordinal compare) yields what lies between the first and second double quote. Anything
-        /// else yields what lies between the third and fourth. Too few quotes returns "". A null
-        /// vValor throws on Split.
+        /// Pulls one quoted value out of a serialized custom field: what lies between the third
+        /// and fourth double quote, after the field label in the "a:" form. Too few quotes returns
+        /// "". A null vValor throws on Split.
         /// </summary>
         string analisaNif(string vValor)
         {
@@ -757,7 +756,7 @@ namespace LibBridetiaConnector
             string[] partes = vValor.Split('"');
             if (vValor.StartsWith("a:", StringComparison.Ordinal))
             { //exemplo a:2:{i:0;s:4:"Nif:";i:1;s:9:"213131231";}
-                if (partes.Length > 1) { vStrTmp = partes[1]; }
+                if (partes.Length > 3) { vStrTmp = partes[3]; }
             }
             else
             {//exemplo 13;a:1:{i:0;a:4:{s:4:"name";s:4:"Nif:";s:11:"custom_field";s:3:"130";s:5:"value";s:9:"213131231";s:4:"type";s:4:"text";}}

@@ -151,6 +151,7 @@ namespace LibBridetiaConnector {
                 // Layout is message-source : HResult :: method. It is only written when an error
                 // occurs and is never cleared on success, so an older message can remain.
                 vErro = ex.Message + "-" + ex.Source + " : " + ex.HResult.ToString() + " :: DataWriteJson.serializeJson";
+                if (sqlReader != null) sqlReader.Close();
             } 
                 return retorno;
         }
@@ -966,10 +967,10 @@ namespace LibBridetiaConnector {
             inicializar();
         }
         /// <summary>
-        /// Returns the text found between double quotes in the field. If the value starts with "a:"
-        /// it takes the piece after the first quote, otherwise the piece after the third. For
-        /// example k"A"B"C" gives "C". With too few quotes it returns "". vValor must not be null,
-        /// because Split is called on it directly.
+        /// Returns the text found between double quotes in the field: the piece after the third
+        /// quote, which in the "a:" form follows the field label. For example k"A"B"C" gives "C".
+        /// With too few quotes it returns "". vValor must not be null, because Split is called on
+        /// it directly.
         /// </summary>
         private string analisaNif(string vValor) {
             string tst = "";
@@ -977,8 +978,8 @@ namespace LibBridetiaConnector {
             // The comparison is ordinal and therefore case-sensitive, so "A:" takes the other
             // branch.
             if (vValor.StartsWith("a:", StringComparison.Ordinal)) {
-                if (valores.Length > 1) {
-                    tst = valores[1];
+                if (valores.Length > 3) {
+                    tst = valores[3];
                 }
             }
                 else {

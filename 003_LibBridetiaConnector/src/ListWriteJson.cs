@@ -48,7 +48,7 @@ namespace LibBridetiaConnector
                      {
                          _jsonWriter.WriteStartObject();
                          _jsonWriter.WritePropertyName("codigo");
-                         string cd = cod.Trim();
+                         string cd = cod?.Trim();
                          if (cd != null)
                          {
                              _jsonWriter.WriteValue(cd);

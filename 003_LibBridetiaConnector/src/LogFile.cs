@@ -133,6 +133,7 @@ namespace LibBridetiaConnector
                 vfile.WriteLine(DateTime.Now.ToString() + " [P=" + Processo + "]");
                 vfile.Flush();
                 vfile.Close();
+                vAberto = false;
                 if ( Manual )
                 {
                     AbreFicheiro(CaminhoFich);

@@ -137,14 +137,16 @@ namespace LibBridetiaConnector
             }
 
             // When any step has set Erro, the output file is closed but never copied, and the
-            // database connection is left open. A partial batch never reaches the ERP.
+            // database connection is closed. A partial batch never reaches the ERP.
             if (Erro)
             {
+                FecharBd();
                 clsLog.FecharFich();
                 return false;
             }
             else if (!Resultado)
             {
+                FecharBd();
                 clsLog.FecharFich();
                 return false;
             }

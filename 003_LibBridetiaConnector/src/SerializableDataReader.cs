@@ -117,8 +117,10 @@ namespace LibBridetiaConnector
 								String columnName = sqlReader.GetName(x);
 
 								// Columns without a name, such as unaliased expressions, use
-								// UnnamedColumnName.
-								if (columnName != "") writer.WriteStartElement(columnName);
+								// UnnamedColumnName. A character not allowed in an XML name, such
+								// as a space, is written encoded ("preco venda" gives
+								// preco_x0020_venda).
+								if (columnName != "") writer.WriteStartElement(XmlConvert.EncodeLocalName(columnName));
 								else writer.WriteStartElement(UnnamedColumnName);
 
 								// DBNull.Value gives an empty string here, so null columns become
@@ -202,6 +204,7 @@ namespace LibBridetiaConnector
 				// Exceptions are recorded in UltErro instead of being thrown, so callers must
 				// check it. Any elements already written stay in the output.
 				UltErro = ex.Message + "-" + ex.Source + " : " + ex.HResult + " :: IXmlSerializable.WriteXml";
+				if (sqlReader != null) sqlReader.Close();
 			}
 		}
 

@@ -77,7 +77,7 @@ namespace LibBridetiaConnector
                         {
                             writer.WriteStartElement(RowName, "");
                             writer.WriteStartElement(UnnamedColumnName);
-                            string cd = cod.Trim();
+                            string cd = cod?.Trim();
                             if (cd != null)
                             {
                                 writer.WriteString(cd);

@@ -247,7 +247,7 @@ namespace LibBridetiaConnector
                 retorno = false;
                 if (vResult.Equals(VERDADOS)) retorno = true;
             }
-            catch (Exception) { }
+            catch (Exception) { FecharBd(); }
             return retorno;
         }
 
@@ -352,7 +352,7 @@ namespace LibBridetiaConnector
                 cmd.Dispose();
                 ligacaoBd = FecharBd();
             }
-            catch (System.Exception) { }
+            catch (System.Exception) { FecharBd(); }
             return retorno;
         }
         /// <summary>
@@ -387,7 +387,7 @@ namespace LibBridetiaConnector
                 cmd.Dispose();
                 ligacaoBd = FecharBd();
             }
-            catch (System.Exception) { }
+            catch (System.Exception) { FecharBd(); }
             return retorno;
         }
         /// <summary>
@@ -420,7 +420,7 @@ namespace LibBridetiaConnector
                 cmd.Dispose();
                 bool ligacaoBd = FecharBd();
             }
-            catch (System.Exception) { }
+            catch (System.Exception) { FecharBd(); }
             return retorno;
         }
     }

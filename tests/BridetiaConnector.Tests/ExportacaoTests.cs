@@ -88,11 +88,12 @@ namespace BridetiaConnector.Tests
             using (var amb = new Ambiente())
             {
                 amb.Sql("UPDATE TabClasses SET FormatEnvio = 'XML', FormatResposta = 'XML' WHERE Codigo = 'artigos'");
+                amb.Sql("UPDATE TabConsultaCampos SET Coluna = '[preco venda]' WHERE Campo = 'PVP1'");
                 amb.Sql("INSERT INTO Artig (CArt, Descr, DataAlt) VALUES ('', 'Sem código', '2026-11-02 00:00:00.000')", "GCO");
                 Assert.True(Exportar("artigos"));
 
                 Assert.Equal(5, amb.Loja.Exportados("artigos").Count);
-                Assert.Equal("7.2500", (string)amb.Loja.Exportados("artigos")[1]["preco"]);
+                Assert.Equal("7.2500", (string)amb.Loja.Exportados("artigos")[1]["preco_x0020_venda"]);
                 Assert.EndsWith(".xml", (string)amb.Sql("SELECT WsFicheiro FROM TabLog"));
                 Assert.Equal(0L, Convert.ToInt64(amb.Sql("SELECT Status FROM TabLog WHERE Verificado = 1")));
             }
@@ -109,6 +110,31 @@ namespace BridetiaConnector.Tests
                 string registos = string.Join("", Directory.GetFiles(amb.Pasta, "*.log", SearchOption.AllDirectories).Select(File.ReadAllText));
                 Assert.Contains("BridetiaConsulta.enviaPedidoWs", registos);
                 Assert.Contains("Result = false (Consulta.ExecConsulta)", registos);
+
+                // O mesmo driver volta a exportar e a importar quando a loja regressa.
+                var driver = ImportacaoGcoTests.Driver();
+                Assert.False(driver.ExecExportacao("", "artigos", "", "", ""));
+                Assert.False(driver.ExecImportacao("", "clientesNovos", "", "", ""));
+                amb.Loja.Iniciar();
+                Assert.True(driver.ExecExportacao("", "artigos", "", "", ""));
+                Assert.True(driver.ExecImportacao("", "clientesNovos", "", "", ""));
+                driver.FecharBdDriver();
+            }
+        }
+
+        [Fact]
+        public void RespostaVerificadaPeloSeuIdNoutroDriverMoveADataDeSincronizacao()
+        {
+            using (var amb = new Ambiente())
+            {
+                var driver = ImportacaoGcoTests.Driver();
+                Assert.True(driver.ExecExportacao("", "artigos", "", "", ""));
+                driver.FecharBdDriver();
+
+                driver = ImportacaoGcoTests.Driver();
+                Assert.True(driver.IntFichRespostas("1", "", Convert.ToString(amb.Sql("SELECT IDreg FROM TabLog")), true));
+                driver.FecharBdDriver();
+                Assert.IsType<DateTime>(amb.Sql("SELECT UltSincro FROM TabConsultas WHERE Classe = 'artigos'"));
             }
         }
 

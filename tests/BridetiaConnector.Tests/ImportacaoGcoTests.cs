@@ -34,7 +34,11 @@ namespace BridetiaConnector.Tests
                 var driver = Driver();
                 Assert.True(driver.ExecImportacao("", "", "", "", ""));
                 Assert.Equal(2L, Convert.ToInt64(amb.Sql("SELECT COUNT(*) FROM TabLog WHERE ImpExp = 2 AND WsResposta = 200 AND Verificado = 0")));
-                Assert.Contains("<order_id>101</order_id>", File.ReadAllText((string)amb.Sql("SELECT WsFicheiro FROM TabLog WHERE Classe = 'Encomenda'")));
+                string encomendas = (string)amb.Sql("SELECT WsFicheiro FROM TabLog WHERE Classe = 'Encomenda'");
+                Assert.Contains("<order_id>101</order_id>", File.ReadAllText(encomendas));
+                // O NIF da 103 chega só no campo personalizado, na forma serializada a:2:{...}.
+                File.WriteAllText(encomendas, File.ReadAllText(encomendas).Replace("<payment_tax_id>212121219</payment_tax_id>",
+                    "<payment_tax_id></payment_tax_id><payment_custom_field>a:2:{i:0;s:4:\"Nif:\";i:1;s:9:\"212121219\";}</payment_custom_field>"));
                 Assert.True(driver.IntFichDadosERP("2", "", ""));
                 Assert.True(driver.IntFichRespostas("3", "", "", false));
                 driver.FecharBdDriver();
@@ -79,6 +83,18 @@ namespace BridetiaConnector.Tests
                 Assert.Equal(3L, Convert.ToInt64(amb.Sql("SELECT COUNT(*) FROM EncCB", "GCO")));
                 Assert.Contains("Cliente 1 já existe no ERP", Registos(amb));
 
+                // Só a 101 falta no ERP: é gravada outra vez, e as linhas da 102 e da 103, já
+                // existentes e saltadas, não entram no seu documento.
+                amb.Sql("DELETE FROM EncLn WHERE NReg = 1", "GCO");
+                amb.Sql("DELETE FROM EncCB WHERE VRef = '101'", "GCO");
+                driver = Driver();
+                Assert.True(driver.ExecImportacao("", "Encomenda", "", "", ""));
+                Assert.True(driver.IntFichDadosERP("2", "", ""));
+                driver.FecharBdDriver();
+                Assert.Equal(2L, Convert.ToInt64(amb.Sql("SELECT COUNT(*) FROM EncLn l JOIN EncCB c ON c.CLan = l.CLan AND c.CSer = l.CSer AND c.NReg = l.NReg WHERE c.VRef = '101'", "GCO")));
+                Assert.Equal(5L, Convert.ToInt64(amb.Sql("SELECT COUNT(*) FROM EncLn", "GCO")));
+
+                amb.Sql("UPDATE TabWsParametros SET Valor = '0'");
                 amb.Sql("DELETE FROM EncCB", "GCO");
                 driver = Driver();
                 Assert.True(driver.ExecImportacao("", "Encomenda", "", "", ""));
