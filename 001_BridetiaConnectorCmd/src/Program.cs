@@ -43,6 +43,7 @@ namespace BridetiaConnectorCmd
             '* 12-Erro – Verifica se é só números
             '* 13-Erro – Operação inválida
             '* 14-Erro – Operação inválida
+            '* 15-Erro – Exportação/Importação
             '********************************************************************************************************************/
 
             bool rAus = LibBridetiaConnector.Config.inicializar();
@@ -189,6 +190,7 @@ namespace BridetiaConnectorCmd
             { // 0 execução manual execução todos os grupos ou outra int = opção a ser realizada no grupo
 
                 rErr = false;
+                rOk = true;
                 BridetiaDriver = new LibBridetiaConnector.BridetiaConnectDriver(false, false, false, "Importação ou Exportação Dados ERP");
                 BridetiaDriver.UrlParam = "";
 
@@ -203,6 +205,7 @@ namespace BridetiaConnectorCmd
                     rErr = BridetiaDriver.ExecExportacao(vGrup, vClass, "", "", "");
                     if (rErr)
                         rErr = BridetiaDriver.IntFichRespostas("1", vClass, "", true);
+                    if (!rErr) rOk = false;
                 }
 
                 if ( (VarGrupo == 0) || (VarGrupo == 2) )
@@ -212,11 +215,13 @@ namespace BridetiaConnectorCmd
                         rErr = BridetiaDriver.IntFichDadosERP("2", "", "");
                     if (rErr)
                         rErr = BridetiaDriver.IntFichRespostas("3", vClass, "", false);
+                    if (!rErr) rOk = false;
                 }
 
-                // Closes the driver after whichever chains ran; its result is not used and the
-                // process ends with exit code 0 regardless.
+                // Closes the driver after whichever chains ran; its result is not used. A failed
+                // step in either chain ends with exit code 15, otherwise the exit code is 0.
                 rErr = BridetiaDriver.FecharBdDriver();
+                if (!rOk) Environment.Exit(15);
 
             }
         }
