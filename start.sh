@@ -11,7 +11,7 @@ dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServerStub.dll --port 51433 --dados 
     --script GCO=stubs/GCOAPI/GCO.sql > /dev/null &
 stub=$!
 for i in $(seq 150); do (echo > /dev/tcp/127.0.0.1/51433) 2> /dev/null && break; sleep 0.2; done
-dotnet 001_BridetiaConnectorCmd/bin/Debug/net10.0/BridetiaConnectorCmd.dll "$@"
+dotnet BridetiaConnectorCmd/bin/Debug/net10.0/BridetiaConnectorCmd.dll "$@"
 codigo=$?
 echo "Código de saída: $codigo"
 kill $stub
