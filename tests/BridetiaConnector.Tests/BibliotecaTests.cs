@@ -7,7 +7,7 @@ using Xunit;
 namespace BridetiaConnector.Tests
 {
     /// <summary>
-    /// J8: as classes públicas da biblioteca que não precisam de servidor.
+    /// As classes públicas da biblioteca que não precisam de servidor.
     /// </summary>
     public class BibliotecaTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 namespace BridetiaConnector.Tests
 {
     /// <summary>
-    /// J3 e J7: exportação dos artigos do ERP para a loja, como Program.Main a faz depois das
+    /// Exportação dos artigos do ERP para a loja, como Program.Main a faz depois das
     /// verificações de arranque (stand-ins de SQL Server, OLE DB e loja em processo).
     /// </summary>
     public class ExportacaoTests

@@ -7,7 +7,7 @@ using Xunit;
 namespace BridetiaConnector.Tests
 {
     /// <summary>
-    /// J4 e J5: clientes e encomendas da loja para o ERP GCO (stand-ins da API GCO e do ADO).
+    /// Clientes e encomendas da loja para o ERP GCO (stand-ins da API GCO e do ADO).
     /// </summary>
     public class ImportacaoGcoTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 namespace BridetiaConnector.Tests
 {
     /// <summary>
-    /// J6: clientes e encomendas da loja no ficheiro de interface do ERP Retail, entregue na pasta
+    /// Clientes e encomendas da loja no ficheiro de interface do ERP Retail, entregue na pasta
     /// do ERP (PastaDriverErp) como MelmeNixOpenCart.txt.
     /// </summary>
     public class ImportacaoRetailTests

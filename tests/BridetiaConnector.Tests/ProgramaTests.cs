@@ -6,7 +6,7 @@ using Xunit;
 namespace BridetiaConnector.Tests
 {
     /// <summary>
-    /// J1: as verificações de arranque do programa compilado, pela ordem dos códigos de saída.
+    /// As verificações de arranque do programa compilado, pela ordem dos códigos de saída.
     /// </summary>
     public class ProgramaTests
     {

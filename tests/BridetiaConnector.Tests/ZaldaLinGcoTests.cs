@@ -7,7 +7,7 @@ using ZaldaLin;
 namespace BridetiaConnector.Tests
 {
     /// <summary>
-    /// J9: Principal e Encomenda sobre o catálogo GCO (stand-ins da API GCO e do ADO).
+    /// Principal e Encomenda sobre o catálogo GCO (stand-ins da API GCO e do ADO).
     /// </summary>
     public class ZaldaLinGcoTests
     {

@@ -4,7 +4,7 @@ using Xunit;
 namespace BridetiaConnector.Tests
 {
     /// <summary>
-    /// J9: regras do ZaldaLin que não precisam de base de dados.
+    /// Regras do ZaldaLin que não precisam de base de dados.
     /// </summary>
     public class ZaldaLinTests
     {
