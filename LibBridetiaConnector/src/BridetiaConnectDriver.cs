@@ -124,8 +124,6 @@ namespace LibBridetiaConnector
             BDFuncDt = "";
             BDFuncDtS = "";
 
-            result = false;
-
             // The log must exist before ligarBd, because ligarBd writes its failures to clsLog.
             clsLog = new LogFile("log", Manual, true);
             clsLog.Perfil = "Sincro";
@@ -2619,8 +2617,6 @@ namespace LibBridetiaConnector
          */
         private bool ReadXmlClie(string fileName, string vIDreg)
         {
-            bool resultado = false;
-
             // For final-customer setups, customers are not written into the ERP and the file
             // counts as done.
             if (Config.ClienteFinal)
@@ -2655,9 +2651,7 @@ namespace LibBridetiaConnector
                 {
                     clsLog.Escrever(Principal.UltimoErro + " (integridade) :: ZaldaLin.configuracoesOk");
                     Erro = true;
-                    // The API session is ended before returning, and the result is false in either
-                    // branch.
-                    if (!Principal.TerminarAPI()) return false;
+                    Principal.TerminarAPI();
                     return false;
                 }
 
@@ -2699,14 +2693,13 @@ namespace LibBridetiaConnector
                             {
                                 clsLog.Escrever(clsGco.UltimoErro + " (validação) :: ZaldaLin.podeGuardar");
                                 Erro = true;
-                                if (!Principal.TerminarAPI()) return false;
+                                Principal.TerminarAPI();
                                 return false;
                             }
 
                             if (podeGuardar == 2)
                             {
                                 clsLog.Escrever(clsGco.UltimoErro + " :: ZaldaLin.podeGuardar");
-                                resultado = true;
                             }
 
                             if (podeGuardar == 1)
@@ -2718,14 +2711,13 @@ namespace LibBridetiaConnector
                                     clsLog.Escrever(Principal.UltimoErro + " :: ZaldaLin.Guardar");
                                     clsLog.Escrever("Result = false (ZaldaLin.Guardar) :: BridetiaConnectDriver.ReadXmlClie");
                                     Erro = true;
-                                    if (!Principal.TerminarAPI()) return false;
+                                    Principal.TerminarAPI();
                                     return false;
                                 }
 
                                 if (podeGuardar == 2)
                                 {
                                     clsLog.Escrever(Principal.UltimoErro + " :: ZaldaLin.Guardar");
-                                    resultado = true;
                                 }
 
                                 clsGco.iniPropriedades();
@@ -2737,7 +2729,7 @@ namespace LibBridetiaConnector
                         }
                     }
                 }
-                if (!Principal.TerminarAPI()) resultado = true;
+                Principal.TerminarAPI();
             }
             catch (Exception e)
             {
@@ -2767,7 +2759,6 @@ namespace LibBridetiaConnector
          */
         private bool ReadXmlEnc(string fileName, string vIDreg)
         {
-            bool resultado = false;
             byte resultTmp = 0;
             bool inicializado = false;
             bool criaAWr = false;
@@ -2812,7 +2803,7 @@ namespace LibBridetiaConnector
                     {
                         clsLog.Escrever(Principal.UltimoErro + " (integridade) :: ZaldaLin.configuracoesOk");
                         Erro = true;
-                        if (!Principal.TerminarAPI()) return false;
+                        Principal.TerminarAPI();
                         return false;
                     }
                 }
@@ -2900,14 +2891,13 @@ namespace LibBridetiaConnector
                             {
                                 clsLog.Escrever(clsGco.UltimoErro + " (validação) :: ZaldaLin.Encomenda.podeGuardar");
                                 Erro = true;
-                                if (!Principal.TerminarAPI()) return false;
+                                Principal.TerminarAPI();
                                 return false;
                             }
 
                             if (resultTmp == 2)
                             {
                                 clsLog.Escrever(clsGco.UltimoErro + " :: ZaldaLin.Encomenda.podeGuardar");
-                                resultado = true;
                             }
 
                             if (resultTmp == 1)
@@ -2919,14 +2909,13 @@ namespace LibBridetiaConnector
                                     clsLog.Escrever(clsGco.UltimoErro + " :: ZaldaLin.Encomenda.Guardar");
                                     clsLog.Escrever("Result = false (ZaldaLin.Guardar) :: BridetiaConnectDriver.ReadXmlEnc");
                                     Erro = true;
-                                    if (!Principal.TerminarAPI()) return false;
+                                    Principal.TerminarAPI();
                                     return false;
                                 }
 
                                 if (resultTmp == 2)
                                 {
                                     clsLog.Escrever(clsGco.UltimoErro + " :: ZaldaLin.Encomenda.Guardar");
-                                    resultado = true;
                                 }
                                 else if (resultTmp == 1)
                                     criaAWr = true;
@@ -2947,7 +2936,7 @@ namespace LibBridetiaConnector
                                     {
                                         clsLog.Escrever(clsGco.UltimoErro + " (validação) :: ZaldaLin.Encomenda.podeGuardarLn");
                                         Erro = true;
-                                        if (!Principal.TerminarAPI()) return false;
+                                        Principal.TerminarAPI();
                                         return false;
                                     }
                                     resultTmp = clsGco.GuardarLnh();
@@ -2956,7 +2945,7 @@ namespace LibBridetiaConnector
                                     {
                                         clsLog.Escrever(clsGco.UltimoErro + " :: ZaldaLin.Encomenda.GuardarLnh");
                                         Erro = true;
-                                        if (!Principal.TerminarAPI()) return false;
+                                        Principal.TerminarAPI();
                                         return false;
                                     }
                                 }
@@ -3036,7 +3025,7 @@ namespace LibBridetiaConnector
                                 {
                                     clsLog.Escrever(clsGco.UltimoErro + " (validação) :: ZaldaLin.Encomenda.podeGuardarLn");
                                     Erro = true;
-                                    if (!Principal.TerminarAPI()) return false;
+                                    Principal.TerminarAPI();
                                     return false;
                                 }
                                 resultTmp = clsGco.GuardarLnh();
@@ -3045,7 +3034,7 @@ namespace LibBridetiaConnector
                                 {
                                     clsLog.Escrever(clsGco.UltimoErro + " :: ZaldaLin.Encomenda.GuardarLnh");
                                     Erro = true;
-                                    if (!Principal.TerminarAPI()) return false;
+                                    Principal.TerminarAPI();
                                     return false;
                                 }
 
@@ -3069,7 +3058,7 @@ namespace LibBridetiaConnector
                             {
                                 clsLog.Escrever(clsGco.UltimoErro + " (validação) :: ZaldaLin.Encomenda.podeGuardarLn");
                                 Erro = true;
-                                if (!Principal.TerminarAPI()) return false;
+                                Principal.TerminarAPI();
                                 return false;
                             }
                             resultTmp = clsGco.GuardarLnh();
@@ -3078,7 +3067,7 @@ namespace LibBridetiaConnector
                             {
                                 clsLog.Escrever(clsGco.UltimoErro + " :: ZaldaLin.Encomenda.GuardarLnh");
                                 Erro = true;
-                                if (!Principal.TerminarAPI()) return false;
+                                Principal.TerminarAPI();
                                 return false;
                             }
 
@@ -3096,7 +3085,7 @@ namespace LibBridetiaConnector
                 // The acknowledgement is the last order number read from the file.
                 ackID = clsApc.numdoc;
 
-                if (!Principal.TerminarAPI()) resultado = true;
+                Principal.TerminarAPI();
             }
             catch (Exception e)
             {

@@ -241,10 +241,7 @@ namespace LibBridetiaConnector
                 }
                 dr.Close();
                 cmd.Dispose();
-                // The close result is overwritten; only the version comparison decides the return
-                // value.
-                retorno = FecharBd();
-                retorno = false;
+                FecharBd();
                 if (vResult.Equals(VERDADOS)) retorno = true;
             }
             catch (Exception) { FecharBd(); }
@@ -350,7 +347,7 @@ namespace LibBridetiaConnector
                 }
                 dr.Close();
                 cmd.Dispose();
-                ligacaoBd = FecharBd();
+                FecharBd();
             }
             catch (System.Exception) { FecharBd(); }
             return retorno;
@@ -385,7 +382,7 @@ namespace LibBridetiaConnector
                 }
                 dr.Close();
                 cmd.Dispose();
-                ligacaoBd = FecharBd();
+                FecharBd();
             }
             catch (System.Exception) { FecharBd(); }
             return retorno;
@@ -418,7 +415,7 @@ namespace LibBridetiaConnector
                 }
                 dr.Close();
                 cmd.Dispose();
-                bool ligacaoBd = FecharBd();
+                FecharBd();
             }
             catch (System.Exception) { FecharBd(); }
             return retorno;

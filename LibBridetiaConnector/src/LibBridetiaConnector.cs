@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.IO;
-using System.Windows;
 using System.Xml;
 using System.Data.SqlClient;
 using System.Data.Odbc;

@@ -271,7 +271,7 @@ namespace LibBridetiaConnector
         private static string Chr(int CharCode)
         {
             if (CharCode > 255)
-                return Convert.ToString("");
+                return "";
 
             return System.Text.Encoding.Default.GetString(new byte[] { (byte)CharCode });
         }

@@ -26,7 +26,7 @@ namespace LibBridetiaConnector
 		private string rowName;
 		private string unnamedColumnName;
 
-		#region Utiliy
+		#region Utility
 
 		private string _UltErro;
 

@@ -852,7 +852,6 @@ namespace ZaldaLin
         {
             bool passed = false;
 
-            passed = false;
             string[] chars = new string[9];
 
             string readd = null;

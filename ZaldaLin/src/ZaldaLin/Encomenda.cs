@@ -1441,8 +1441,8 @@ namespace ZaldaLin
                 EncApi.Observacoes = mObservacoes;
                 EncApi.Percentagem = mPercentagem;
                 if (!string.IsNullOrEmpty(mSenhaMeioExpedicao)) EncApi.SenhaMeioExpedicao = mSenhaMeioExpedicao;
-                EncApi.TemMoradaEspecial = (mTemMoradaEspecial == 1 ? true : false);
-                EncApi.ValoresComIvaIncluido = (mValoresComIvaIncluido == 1 ? true : false);
+                EncApi.TemMoradaEspecial = mTemMoradaEspecial == 1;
+                EncApi.ValoresComIvaIncluido = mValoresComIvaIncluido == 1;
                 // Fechado is set before Gravar, so the header is written as closed.
                 EncApi.Fechado = true;
                 EncApi.Gravar(); 
@@ -1669,7 +1669,7 @@ namespace ZaldaLin
                     if (mLnQuantidadeBonus > 0) EncLnhApi.QuantidadeBonus = mLnQuantidadeBonus;
                     if (mLnQuantidadeBonusAnulada > 0) EncLnhApi.QuantidadeBonusAnulada = mLnQuantidadeBonusAnulada;
                     if (mLnQuantidadeUnidadesStock > 0) EncLnhApi.QuantidadeUnidadesStock = mLnQuantidadeUnidadesStock;
-                    EncLnhApi.TemStockCativo = (mLnTemStockCativo == 1 ? true : false);
+                    EncLnhApi.TemStockCativo = mLnTemStockCativo == 1;
                     // 'B' and unknown codes leave the API's own transaction type.
                     switch (mLnTipoTransaccao)
                     {

@@ -1,6 +1,5 @@
 using ADODB;
 using System;
-using System.Security.Policy;
 // ReSharper disable InconsistentNaming
 
 namespace ZaldaLin
@@ -501,7 +500,7 @@ namespace ZaldaLin
             // a POC account above 0.
             if (!string.IsNullOrEmpty(DefCodigoMeioExpedicaoOpt))
             {
-                if (!existeCliMeioExp(DefCodigoMeioExpedicaoOpt.ToString()))
+                if (!existeCliMeioExp(DefCodigoMeioExpedicaoOpt))
                 {
                     UltimoErro = "Código do meio de expedição não existe ou inválido (configurações)";
                     return false;
