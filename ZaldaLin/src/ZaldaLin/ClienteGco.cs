@@ -855,7 +855,6 @@ namespace ZaldaLin
             string[] chars = new string[9];
 
             string readd = null;
-            string check = null;
             int mod = 0;
             long total = 0;
 
@@ -884,7 +883,6 @@ namespace ZaldaLin
                     total = 11 - (total % 11);
                     if (!(total < 10))
                        total = 0;
-                    check = chars[0] + chars[1] + chars[2] + chars[3] + chars[4] + chars[5] + chars[6] + chars[7] + chars[8];
                     if (total == Convert.ToInt32(chars[8]))
                         passed = true;
                 }
@@ -1105,8 +1103,7 @@ namespace ZaldaLin
         }
         /// <summary>
         /// Writes the validated fields to the COM client object and saves it. It returns 2 when
-        /// podeGuardar has not returned 1 since the last iniPropriedades, and otherwise 1 whatever
-        /// Gravar reports in Gravou.
+        /// podeGuardar has not returned 1 since the last iniPropriedades, and otherwise 1.
         /// </summary>
         public byte Guardar()
         {
@@ -1216,11 +1213,9 @@ namespace ZaldaLin
             if (mPermiteVendasDoutraDelegacao < 2)
                 ClienteApi.PermiteVendasDoutraDelegacao = (mPermiteVendasDoutraDelegacao == 1);
 
-            // Gravar is reached through the _Cliente_1503003 interface, and Gravou is passed by
-            // reference for the API to report the result.
-            _Cliente_1503003 m_Cli = (_Cliente_1503003)ClienteApi;
-            bool Gravou = true;
-            m_Cli.Gravar(ref Gravou);
+            // The flag asks the API to ignore the user's permissions.
+            bool ignoraPermissoes = true;
+            ClienteApi.Gravar(ref ignoraPermissoes);
 
             ret = 1;
             return ret;

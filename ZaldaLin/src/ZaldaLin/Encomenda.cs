@@ -1198,7 +1198,7 @@ namespace ZaldaLin
                     return 0;
                 }
 
-                Boolean clienteNif=false;
+                Boolean clienteExiste=false;
                 string clienteCodigo = "";
 
                 int codigoClienteInt;
@@ -1213,19 +1213,19 @@ namespace ZaldaLin
 
                 // Lookup order is code, then NIF, then mail; the first match replaces
                 // mCodigoCliente with the code found in the ERP.
-                clienteNif = Principal.existeCliente(mCodigoCliente);
-                if (!clienteNif)
+                clienteExiste = Principal.existeCliente(mCodigoCliente);
+                if (!clienteExiste)
                 {
                     clienteCodigo = "";
-                    clienteNif = ZaldaLin.Principal.existeClienteNif(mClienteNif, out clienteCodigo);
-                    if (clienteNif) 
+                    clienteExiste = ZaldaLin.Principal.existeClienteNif(mClienteNif, out clienteCodigo);
+                    if (clienteExiste) 
                     { 
                         mCodigoCliente = clienteCodigo;
                     }
                     else 
                     {
-                        clienteNif = ZaldaLin.Principal.existeClienteMail(mClienteMail, out clienteCodigo);
-                        if (clienteNif) mCodigoCliente = clienteCodigo;
+                        clienteExiste = ZaldaLin.Principal.existeClienteMail(mClienteMail, out clienteCodigo);
+                        if (clienteExiste) mCodigoCliente = clienteCodigo;
                     }
                 }
 
@@ -1235,19 +1235,19 @@ namespace ZaldaLin
                 {
                     mCodigoCliente = Principal.DefNumConsumidorFinal.ToString();
                     mTemMoradaEspecial = 1;
-                    clienteNif = true;
+                    clienteExiste = true;
                 }
 
                 // With the final-consumer option on, an unknown customer is saved as the final
                 // consumer instead of being refused.
-                if (Principal.DefConsumidorFinal && !clienteNif)
+                if (Principal.DefConsumidorFinal && !clienteExiste)
                 {
                     mCodigoCliente = Principal.DefNumConsumidorFinal.ToString();
                     mTemMoradaEspecial = 1;
-                    clienteNif = true;
+                    clienteExiste = true;
                 }
 
-                if (clienteNif == false) 
+                if (!clienteExiste) 
                 { 
                     UltimoErro = "O cliente " + mCodigoCliente + " Nif: " + mClienteNif + " não existe";
                     return 0;
@@ -1362,7 +1362,7 @@ namespace ZaldaLin
         {
 
             byte rv = 0;
-            if (mValidado == false) return 2;
+            if (!mValidado) return 2;
             
             try
             {
@@ -1495,8 +1495,8 @@ namespace ZaldaLin
         {
             byte rv = 0;
             byte tipolote=0;
-            bool temLote=false;
-            bool temCor = false;
+            bool temLoteTab=false;
+            bool temLoteEnc = false;
             short codigoGrelhaVertical=0;
             short codigoGrelhaHorizontal=0;
 
@@ -1523,9 +1523,9 @@ namespace ZaldaLin
                     }
                     // The call's return tells whether the article uses lots; an article without
                     // them has any given lot cleared.
-                    temCor = ZaldaLin.Principal.ArtigoComLotes(mLnCodigoArtigo, out tipolote, 
-                        out temLote,out codigoGrelhaVertical,out codigoGrelhaHorizontal);
-                    if (!temCor) mLnCodigoLote = "";
+                    temLoteEnc = ZaldaLin.Principal.ArtigoComLotes(mLnCodigoArtigo, out tipolote, 
+                        out temLoteTab,out codigoGrelhaVertical,out codigoGrelhaHorizontal);
+                    if (!temLoteEnc) mLnCodigoLote = "";
                     else
                     {
                         // For lot type 3 the lot is built from the colour and size positions; each
@@ -1579,7 +1579,7 @@ namespace ZaldaLin
                 
                     // For lot articles other than type 3, existeLoteTab must succeed, and the
                     // error text tells that it may create the lot; a failure refuses the line.
-                    if (temCor && temLote != false && tipolote != 3)
+                    if (temLoteEnc && temLoteTab && tipolote != 3)
                     {
                         if (!ZaldaLin.Principal.existeLoteTab(mLnCodigoArtigo, mLnCodigoLote))
                         {
@@ -1624,7 +1624,7 @@ namespace ZaldaLin
         {
 
             byte rv = 0;
-            if (mValidado == false) return 2;
+            if (!mValidado) return 2;
 
             try
             {
@@ -1742,7 +1742,7 @@ namespace ZaldaLin
         {
             try
             {
-                if (!(EncApi.Status == eRecordStatus_0801001.sgEmpty)) EncApi.Gravar();
+                if (EncApi.Status != eRecordStatus_0801001.sgEmpty) EncApi.Gravar();
             }
             catch (Exception e)
             {
