@@ -557,7 +557,7 @@ namespace LibBridetiaConnector
             string PagCont = "";
             string camposTimeStamp = "";
             bool ordenaGroup = false;
-            bool delTabela = false;
+            bool dataTimeS = false;
 
             mPagCampoOrd = "";
             mNumReg = 0;
@@ -634,7 +634,7 @@ namespace LibBridetiaConnector
                         }
                     }
 
-                    if (!readerQuery.IsDBNull(10)) delTabela = readerQuery.GetBoolean(10);
+                    if (!readerQuery.IsDBNull(10)) dataTimeS = readerQuery.GetBoolean(10);
 
                     if (!readerQuery.IsDBNull(11)) camposTimeStamp = readerQuery.GetValue(11).ToString();
                 }
@@ -659,7 +659,7 @@ namespace LibBridetiaConnector
                     queryResult = LeParametros(queryResult);
                 }
 
-                if (delTabela)
+                if (dataTimeS)
                 {
                     // Only tables marked DataTimeS read the highest timestamp. alteraDataSincro
                     // stores that value later as the integer sync marker.
@@ -1498,25 +1498,25 @@ namespace LibBridetiaConnector
                                     {
                                         XElement clsXML = XElement.Load(fileResp);
 
-                                        IEnumerable<string> authors =
+                                        IEnumerable<string> statusCodes =
                                             from el in clsXML.Descendants("status_code")
                                             select (string)el.Value;
 
                                         // Any status_code below 1 inside the response marks the
                                         // row as not OK, even when the HTTP status was accepted.
-                                        if (authors != null) foreach (string author in authors) if (int.Parse(author) < 1) respOk = false;
+                                        if (statusCodes != null) foreach (string statusCode in statusCodes) if (int.Parse(statusCode) < 1) respOk = false;
                                     }
                                     else
                                     {
                                         // A JSON response must hold a "tabela" array whose items
                                         // carry "status_code".
-                                        JObject templates = JObject.Parse(File.ReadAllText(fileResp));
+                                        JObject respostaJson = JObject.Parse(File.ReadAllText(fileResp));
 
-                                        IEnumerable<string> authors =
-                                            from el in templates["tabela"]
+                                        IEnumerable<string> statusCodes =
+                                            from el in respostaJson["tabela"]
                                             select (string)el["status_code"];
 
-                                        if (authors != null) foreach (string author in authors) if (int.Parse(author) < 1) respOk = false;
+                                        if (statusCodes != null) foreach (string statusCode in statusCodes) if (int.Parse(statusCode) < 1) respOk = false;
                                     }
                                 }
                             }
@@ -3262,8 +3262,6 @@ namespace LibBridetiaConnector
                 {
                     // The first row is read before the loop so the do/while also handles that row.
                     readerBd.Read();
-
-                    string retailProcesso = readerBd.GetValue(4).ToString();
 
                     do
                     {

@@ -72,11 +72,11 @@ namespace LibBridetiaConnector {
                         while (sqlReader.Read()) {
                             jsonWriter.WriteStartObject();
                             for (int i = 0; i < sqlReader.FieldCount; i++) {
-                                String sg = sqlReader.GetName(i);
+                                String columnName = sqlReader.GetName(i);
                                 // A column with no name, such as an unaliased expression, is given
                                 // the fixed key "ColunasemNome".
-                                if (sg != "")
-                                    jsonWriter.WritePropertyName(sg);
+                                if (columnName != "")
+                                    jsonWriter.WritePropertyName(columnName);
                                 else
                                     jsonWriter.WritePropertyName("ColunasemNome");
                                 // A database NULL comes back as DBNull, whose text is empty, so it
@@ -86,31 +86,31 @@ namespace LibBridetiaConnector {
                                 if (tst != null) {
                                     tst = tst.Trim();
                                     if (!(tst.Equals(""))) {
-                                        String sd = sqlReader.GetFieldType(i).FullName;
+                                        String colType = sqlReader.GetFieldType(i).FullName;
                                         // Numbers are turned to text with the current culture, so
                                         // a comma decimal separator is swapped for a point. For
                                         // example 1234,56 becomes "1234.56".
-                                        if (sd.Equals("System.Double")) {
+                                        if (colType.Equals("System.Double")) {
                                             // Correção p/ nao aparecer virgulas
                                             tst = tst.Replace(",", ".");
-                                        } else if (sd.Equals("System.Currency")) {
+                                        } else if (colType.Equals("System.Currency")) {
                                             // Correção p/ nao aparecer virgulas
                                             tst = tst.Replace(",", ".");
-                                        } else if (sd.Equals("System.Date")) {
+                                        } else if (colType.Equals("System.Date")) {
                                             // Only year, month and day are kept and any time of
                                             // day is dropped.
                                             tst = String.Format("{0:yyyy-MM-dd}", sqlReader.GetDateTime(i));
-                                        } else if (sd.Equals("System.DateTime")) {
+                                        } else if (colType.Equals("System.DateTime")) {
                                             tst = String.Format("{0:yyyy-MM-dd}", sqlReader.GetDateTime(i));
-                                        } else if (sd.Equals("System.DateTime2")) {
+                                        } else if (colType.Equals("System.DateTime2")) {
                                             tst = String.Format("{0:yyyy-MM-dd}", sqlReader.GetDateTime(i));
                                         }
-                                        else if (sd.Equals("System.Time")) {
+                                        else if (colType.Equals("System.Time")) {
                                             tst = String.Format("{0:yyyy-MM-dd}", sqlReader.GetDateTime(i));
-                                        } else if (sd.Equals("System.Decimal")) {
+                                        } else if (colType.Equals("System.Decimal")) {
                                             // Correção p/ nao aparecer virgulas
                                             tst = tst.Replace(",", ".");
-                                        } else if (sd.Equals("System.Boolean")) {
+                                        } else if (colType.Equals("System.Boolean")) {
                                             // Booleans are written as "1" or "0" and never as true
                                             // or false.
                                             if (sqlReader.GetBoolean(i))

@@ -14,53 +14,53 @@ namespace LibBridetiaConnector
         private LogFile clsLog;
         private StreamWriter vfile;
         private bool vAberto;
-        private bool gz;
+        private bool Erro_;
         public bool Erro
         {
-            get { return gz; }
-            set { gz = value; }
+            get { return Erro_; }
+            set { Erro_ = value; }
         }
-        private string ha;
+        private string RtlPriceLineID_;
         public string RtlPriceLineID
         {
-            get { return ha; }
-            set { ha = value; }
+            get { return RtlPriceLineID_; }
+            set { RtlPriceLineID_ = value; }
         }
-        private string hb;
+        private string RtlZoneID_;
         public string RtlZoneID
         {
-            get { return hb; }
-            set { hb = value; }
+            get { return RtlZoneID_; }
+            set { RtlZoneID_ = value; }
         }
-        private string hc;
+        private string RtlPaymentID_;
         public string RtlPaymentID
         {
-            get { return hc; }
-            set { hc = value; }
+            get { return RtlPaymentID_; }
+            set { RtlPaymentID_ = value; }
         }
-        private string hd;
+        private string RtlSalesmanID_;
         public string RtlSalesmanID
         {
-            get { return hd; }
-            set { hd = value; }
+            get { return RtlSalesmanID_; }
+            set { RtlSalesmanID_ = value; }
         }
-        private string he;
+        private string RtlCarrierID_;
         public string RtlCarrierID
         {
-            get { return he; }
-            set { he = value; }
+            get { return RtlCarrierID_; }
+            set { RtlCarrierID_ = value; }
         }
-        private string hf;
+        private string RtlCustomerLevel_;
         public string RtlCustomerLevel
         {
-            get { return hf; }
-            set { hf = value; }
+            get { return RtlCustomerLevel_; }
+            set { RtlCustomerLevel_ = value; }
         }
-        private string hg;
+        private string CaminhoFich_;
         public string CaminhoFich
         {
-            get { return hg; }
-            set { hg = value; }
+            get { return CaminhoFich_; }
+            set { CaminhoFich_ = value; }
         } 
 
         /// <summary>
@@ -395,12 +395,12 @@ namespace LibBridetiaConnector
 
                     // Polls once a second and gives up after 121 waits, about two minutes. The
                     // file is then left uncopied and the method returns false.
-                    int itt = 0;
+                    int tentativas = 0;
                     while (File.Exists(vFileQuamero))
                     {
                         System.Threading.Thread.Sleep(1000);
-                        itt++;
-                        if (itt > 20 * 6)
+                        tentativas++;
+                        if (tentativas > 20 * 6)
                         {
                             break;
                         }

@@ -16,7 +16,7 @@ namespace LibBridetiaConnector
         private string Processo;
         private bool Depurar;
         private bool Erro_;
-        private byte mAberto = Convert.ToByte(0);
+        private byte mAberto = 0;
         private OleDbConnection AdoBdSage;
         public string ackID;
         private LogFile clsLog;
@@ -172,7 +172,7 @@ namespace LibBridetiaConnector
             // ".txt" remains the only extension.
             Resultado = DateTime.Now.ToString("yyyyMMdd-hhmmss") + Path.GetRandomFileName();
             Resultado = Resultado.Replace(".", "");
-            Resultado = Resultado + ".txt"; ;
+            Resultado = Resultado + ".txt";
             return "MelmeNixOpenCart" + Resultado;
         }
 
