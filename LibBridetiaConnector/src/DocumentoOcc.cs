@@ -868,7 +868,7 @@ namespace LibBridetiaConnector
             {
                 int vnumtmp = 0;
                 // On a failed parse vnumtmp stays 0, so IdTamValor becomes "-5000".
-                bool vstatus = Int32.TryParse(opcao.IdOpcValor, out vnumtmp);
+                Int32.TryParse(opcao.IdOpcValor, out vnumtmp);
                 int vnumtmp2 = vnumtmp - 5000;
                 //ex: 5008-5000=8, 5028-5000=28
                 cortam.nomeTam = opcao.nomeOp;

@@ -93,7 +93,7 @@ namespace LibBridetiaConnector
 
         public void Escrever(string vTexto)
         {
-            if ( vAberto == false)
+            if (!vAberto)
             {
                 if (!CriarFich()) return;
             }

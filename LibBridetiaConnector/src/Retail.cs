@@ -93,7 +93,7 @@ namespace LibBridetiaConnector
             bool vBool = true;
 
             vBool = FecharFich();
-            if (vBool == false)
+            if (!vBool)
             {
                 clsLog.Escrever("Result = false (FecharFich) :: Retail.Terminar");
             }
@@ -110,7 +110,7 @@ namespace LibBridetiaConnector
             // The file is closed and flushed before the copy, so the pickup folder never gets a
             // partly written file. After any earlier error, nothing is handed over.
             vBool = CopiaFileInterface(CaminhoFich, false);
-            if (vBool == false)
+            if (!vBool)
             {
                 clsLog.Escrever("Result = false (CopiaFileInterface) :: Retail.Terminar");
             }
@@ -309,7 +309,7 @@ namespace LibBridetiaConnector
 
                             vBool = Escrever(vEscrever);
 
-                            if (vBool == false)
+                            if (!vBool)
                             {
                                 clsLog.Escrever("Result = false (Retail.Escrever) :: Retail.ReadXmlClie");
                                 Erro = true;
@@ -352,7 +352,7 @@ namespace LibBridetiaConnector
                     {
                         case "clientesNovos":
                             vBool = ReadXmlClie(vFile);
-                            if (vBool == false)
+                            if (!vBool)
                             {
                                 clsLog.Escrever("Result: false (ReadXmlClie) :: Retail.LerFicheiro");
                             }
@@ -361,7 +361,7 @@ namespace LibBridetiaConnector
 
                     // An XML file with a class other than "clientesNovos" leaves vBool false and
                     // is reported as a failure.
-                    if (vBool == false)
+                    if (!vBool)
                     {
                         clsLog.Escrever("Result = false (ReadXml) :: Retail.LerFicheiro");
                         return false;
