@@ -1,7 +1,6 @@
 using System.Data.SqlClient;
 using System.IO;
 using System;
-using System.Data;
 
 namespace LibBridetiaConnector
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.IO;
-using System.Xml;
 using System.Data.SqlClient;
 using System.Data.Odbc;
 using System.Data;

@@ -1,10 +1,8 @@
 using System;
 using System.IO;
-using Newtonsoft.Json.Linq;
 using System.Data.OleDb;
 using System.Data;
 using System.Xml.Linq;
-using System.Web;
 using System.Text;
 using System.Threading;
 
